@@ -1,0 +1,7 @@
+namespace MelriLia.GTP
+{
+    /// <summary>
+    /// Handler for conflict area changes on a gantt.
+    /// </summary>
+    public delegate void ConflictArea_Update(Gantt aGantt, ConflictArea_UpdateArgs e);
+}
