@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using ITTCGanttTable;
-using ITTCGanttTable.Helpers;
 
 namespace DemoDataModelForGTPNET_SL_WPF
 {
