@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 
+#if WINDOWS_UWP
 using Windows.ApplicationModel;
 using Windows.Foundation;
 using Windows.System;
@@ -14,6 +15,16 @@ using Windows.UI.Xaml.Input;
 using Windows.UI.Xaml.Media;
 using Windows.UI.Xaml.Media.Imaging;
 using Windows.UI.Xaml.Shapes;
+#else
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Shapes;
+using System.Windows.Threading;
+#endif
 
 using System.Globalization;
 
@@ -30,10 +41,55 @@ namespace MelriLia.GTP
 		private Canvas _buttonCanvas;
 		private Canvas _plusbuttonCanvas;
 		private Canvas _minusbuttonCanvas;
-		private GestureStuff _gestureStuff;
 		private DateScalerGeneric _dateScalerGeneric;
 		private Canvas _drawingpad;
 		private userop _userop;
+
+		/// <summary>
+		/// Creates the engine, the redraw timer, the drawing pad and the scroll buttons, and wires
+		/// their events. Until the caller sets its own, the scale shows the week from today.
+		/// </summary>
+		public DateScaler()
+			{
+			_dateScalerGeneric = new DateScalerGeneric();
+			_dateScalerGeneric.OnInvalidate += _dateScalerGeneric_OnInvalidate;
+			_dateScalerGeneric.OnInternalStartStopChangedNotify += _dateScalerGeneric_OnInternalStartStopChangedNotify;
+			_dateScalerGeneric.OnScaleChangeEvent += _dateScalerGeneric_OnScaleChangeEvent;
+			_dateScalerGeneric.OnBeforeScaleOrSpanChange += _dateScalerGeneric_OnBeforeScaleOrSpanChange;
+
+			_timer = new DispatcherTimer();
+			_timer.Interval = TimeSpan.FromMilliseconds(100);
+			_timer.Tick += _timer_Tick;
+
+			Background = new SolidColorBrush(Colors.Transparent);
+			_drawingpad = new Canvas();
+			Children.Add(_drawingpad);
+
+			_minusbutton = new RepeatButton() { Content = "<" };
+			_minusbutton.Click += _minusbutton_Click;
+			_minusbuttonCanvas = new Canvas();
+			_minusbuttonCanvas.Children.Add(_minusbutton);
+			_plusbutton = new RepeatButton() { Content = ">" };
+			_plusbutton.Click += _plusbutton_Click;
+			_plusbuttonCanvas = new Canvas();
+			_plusbuttonCanvas.Children.Add(_plusbutton);
+			_buttonCanvas = new Canvas();
+			_buttonCanvas.Children.Add(_minusbuttonCanvas);
+			_buttonCanvas.Children.Add(_plusbuttonCanvas);
+			Children.Add(_buttonCanvas);
+
+			ScaleMarkerBrush = new SolidColorBrush(Colors.Gray);
+			DateScalerTextBrush = new SolidColorBrush(Colors.Black);
+			FishEyeBrush = new SolidColorBrush(Color.FromArgb(48, 0, 0, 255));
+			FontSizeLowBand = 10;
+			FontSizeHighBand = 12;
+
+			SizeChanged += DateScaler_SL_SizeChanged;
+			InitUserInput();
+
+			StartTime = DateTime.Today;
+			StopTime = DateTime.Today.AddDays(7);
+			}
 
 		#region Start
 		public static DependencyProperty StartTimeProperty = DependencyProperty.Register("StartTime", typeof(DateTime), typeof(DateScaler),
@@ -281,6 +337,20 @@ namespace MelriLia.GTP
 
 
 
+#if WINDOWS_UWP
+		private GestureStuff _gestureStuff;
+
+		/// <summary>
+		/// Touch: a drag pans the scale and a pinch zooms it, through a gesture recognizer.
+		/// </summary>
+		private void InitUserInput()
+			{
+			_gestureStuff = new GestureStuff(this, this);
+			_gestureStuff.GestureRecognizer.ManipulationStarted += GestureRecognizer_ManipulationStarted;
+			_gestureStuff.GestureRecognizer.ManipulationUpdated += GestureRecognizer_ManipulationUpdated;
+			_gestureStuff.GestureRecognizer.ManipulationCompleted += GestureRecognizer_ManipulationCompleted;
+			}
+
 		/// <summary>
 		/// Ending the gesture stops the timer via CurrentUserOperation, so any request still queued
 		/// must be flushed here or the chart would keep stale item positions.
@@ -344,6 +414,67 @@ namespace MelriLia.GTP
 		private void GestureRecognizer_ManipulationStarted(Windows.UI.Input.GestureRecognizer sender, Windows.UI.Input.ManipulationStartedEventArgs e)
 			{
 			}
+#else
+		/// <summary>
+		/// Mouse: pressing and dragging pans the scale, the wheel zooms around the pointer.
+		/// </summary>
+		private void InitUserInput()
+			{
+			MouseLeftButtonDown += DateScaler_MouseLeftButtonDown;
+			MouseMove += DateScaler_MouseMove;
+			MouseLeftButtonUp += DateScaler_MouseLeftButtonUp;
+			MouseWheel += DateScaler_MouseWheel;
+			}
+
+		private double AlongTimeAxis(Point p)
+			{
+			return ScheduleMode ? p.Y : p.X;
+			}
+
+		private void DateScaler_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+			{
+			_mbDown = true;
+			_mouseDownPoint = e.GetPosition(this);
+			_previousMouseValue = AlongTimeAxis(_mouseDownPoint);
+			CaptureMouse();
+			}
+
+		/// <summary>
+		/// The scale follows the pointer: dragging to the right shows earlier times.
+		/// </summary>
+		private void DateScaler_MouseMove(object sender, MouseEventArgs e)
+			{
+			if (!_mbDown)
+				return;
+			double value = AlongTimeAxis(e.GetPosition(this));
+			if (value != _previousMouseValue)
+				{
+				CurrentUserOperation = userop.pan;
+				_dateScalerGeneric.Pan(_previousMouseValue - value);
+				_previousMouseValue = value;
+				}
+			}
+
+		/// <summary>
+		/// As at the end of a gesture, requests still queued on the timer are flushed.
+		/// </summary>
+		private void DateScaler_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+			{
+			_mbDown = false;
+			ReleaseMouseCapture();
+			CurrentUserOperation = userop.none;
+			NotifyGanttRowsInternal();
+			}
+
+		/// <summary>
+		/// Turning the wheel away from the user zooms in, keeping the time under the pointer.
+		/// </summary>
+		private void DateScaler_MouseWheel(object sender, MouseWheelEventArgs e)
+			{
+			_dateScalerGeneric.Zoom(-e.Delta / 12.0, AlongTimeAxis(e.GetPosition(this)));
+			e.Handled = true;
+			}
+#endif
 
 
 
@@ -702,6 +833,11 @@ namespace MelriLia.GTP
 			{
 			if (IsInDesignMode())
 				return;
+#if !WINDOWS_UWP
+			LicenseState state = LicenseCheckCall.State(Serial ?? "", RTKey ?? "");
+			if (state == LicenseState.evaluation || state == LicenseState.expired || state == LicenseState.error || state == LicenseState.requestRTKey)
+				_drawingpad.Children.Add(new TextBlock() { Text = state.ToString(), FontSize = 9, Foreground = DateScalerTextBrush });
+#endif
 			}
 
 
@@ -710,7 +846,11 @@ namespace MelriLia.GTP
 
 		private bool IsInDesignMode()
 			{
+#if WINDOWS_UWP
 			return DesignMode.DesignModeEnabled;
+#else
+			return DesignerProperties.GetIsInDesignMode(this);
+#endif
 			}
 
 
@@ -1380,11 +1520,11 @@ namespace MelriLia.GTP
 			{
 			get
 				{
-				return _dateScalerGeneric.DrawBoxDivider;
+				return _dateScalerGeneric.Boxes;
 				}
 			set
 				{
-				_dateScalerGeneric.DrawBoxDivider = value;
+				_dateScalerGeneric.Boxes = value;
 				}
 			}
 
