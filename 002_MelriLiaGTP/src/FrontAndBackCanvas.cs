@@ -36,7 +36,7 @@ namespace MelriLia.GTP
             if (_owningGantt.DateScaler != null && this.ActualHeight > 0 && this.ActualWidth > 0)
             {
 
-                if ( _owningGantt.DateScaler.IsVisible())
+                if ( _owningGantt.DateScaler.IsVisible(null))
                 {
 
                     var ttt = _owningGantt.DateScaler;

@@ -20,7 +20,11 @@ namespace MelriLia.GTP {
         /// <summary>
         ///  Links use stop time of both items.
         /// </summary>
-        StopToStop
+        StopToStop,
+        /// <summary>
+        ///  Links are routed according to the time item closest to the other end.
+        /// </summary>
+        SmartAccordingToClosestTimeItem
     }
 
     /// <summary>
