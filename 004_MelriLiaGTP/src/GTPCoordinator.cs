@@ -131,7 +131,7 @@ namespace MelriLia.GTP
             }
             set
             {
-                SetValue(MultiColumnCoordinatorProperty, MultiColumnCoordinator);
+                SetValue(MultiColumnCoordinatorProperty, value);
             }
         }
 

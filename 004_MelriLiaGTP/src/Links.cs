@@ -279,7 +279,7 @@ namespace MelriLia.GTP
             RowScreenStatus rss = ti.GanttRow.CurrentlyOnScreen();
             if (rss != RowScreenStatus.onscreen)
             {
-                if (rss == RowScreenStatus.aboveortheleft || rss == RowScreenStatus.belowortheright)
+                if (rss == RowScreenStatus.aboveortotheleft || rss == RowScreenStatus.belowortheright)
                 {
                     if (TimeItemLinks.OwningGanttRef.DateScaler.ScheduleMode)
                     {
