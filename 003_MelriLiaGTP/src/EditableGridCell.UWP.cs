@@ -146,6 +146,7 @@ namespace MelriLia.GTP {
 
             // Selecting everything lets the first keystroke replace the old value.
             ControlEdit.SelectAll();
+            ControlEdit.Focus(FocusState.Programmatic);
         }
         private void ControlEdit_LostFocus(object sender, RoutedEventArgs e)
         {

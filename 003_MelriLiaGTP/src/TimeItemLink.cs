@@ -267,7 +267,7 @@ namespace MelriLia.GTP
             RowScreenStatus rowstatus = ti.GanttRow.CurrentlyOnScreen();
             if (rowstatus!= RowScreenStatus.onscreen)
             {
-                if (rowstatus== RowScreenStatus.aboveortheleft || rowstatus== RowScreenStatus.belowortheright)
+                if (rowstatus== RowScreenStatus.aboveortotheleft || rowstatus== RowScreenStatus.belowortheright)
                 {
                     if (this.TimeItemLinks.OwningGanttRef.DateScaler.ScheduleMode)
                     {
