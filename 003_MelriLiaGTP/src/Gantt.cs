@@ -38,6 +38,51 @@ namespace MelriLia.GTP
 
         #endregion
 
+        /// <summary>
+        /// Creates the link layer above the rows, the background canvas below them and the
+        /// foreground canvas above them, with the canvases each of them holds.
+        /// </summary>
+        public Gantt()
+        {
+            _timeItemLinks = new TimeItemLinks();
+            _timeItemLinks._owningGanttRef = this;
+            Children.Add(_timeItemLinks);
+            Canvas.SetZIndex(_timeItemLinks, 1000);
+
+            _backgroundCanvas = new FrontAndBackCanvas(this);
+            Children.Add(_backgroundCanvas);
+            Canvas.SetZIndex(_backgroundCanvas, -1);
+
+            _foregroundCanvas = new FrontAndBackCanvas(this);
+            Children.Add(_foregroundCanvas);
+            Canvas.SetZIndex(_foregroundCanvas, 1000);
+
+            _userBackgroundCanvas = new Canvas();
+            _backgroundCanvas.Children.Add(_userBackgroundCanvas);
+            _verticalDayStripesCanvas = new Canvas();
+            _backgroundCanvas.Children.Add(_verticalDayStripesCanvas);
+
+            _userForegroundCanvas = new Canvas();
+            _foregroundCanvas.Children.Add(_userForegroundCanvas);
+            _todayLineCanvas = new Canvas();
+            _foregroundCanvas.Children.Add(_todayLineCanvas);
+            _canvasForRowMoveCanvases = new Canvas();
+            _foregroundCanvas.Children.Add(_canvasForRowMoveCanvases);
+            _CanvasForTemporaryDrawing = new Canvas();
+            _foregroundCanvas.Children.Add(_CanvasForTemporaryDrawing);
+
+            // The busy overlay follows the chart's size, so it always covers the whole control.
+            _busyAnimationHolderGrid = new Grid();
+            _foregroundCanvas.Children.Add(_busyAnimationHolderGrid);
+            SizeChanged += (sender, e) =>
+            {
+                _busyAnimationHolderGrid.Width = e.NewSize.Width;
+                _busyAnimationHolderGrid.Height = e.NewSize.Height;
+            };
+
+            LayoutUpdated += Gantt_LayoutUpdated;
+        }
+
         public Canvas CanvasForRowMoveCanvases
         {
             get

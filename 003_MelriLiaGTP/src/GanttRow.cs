@@ -92,6 +92,20 @@ namespace MelriLia.GTP
         }
         #endregion
 
+        public GanttRow()
+        {
+            _internalindexofcontent = new ObservableCollection<GanttRowItem>();
+            SelectionChanged += GanttRow_SL_SelectionChanged;
+            LayoutUpdated += GanttRow_LayoutUpdated;
+
+            if (_defaultStyle == null)
+                InitDefaultStyleAndItemsPanelTemplate();
+            ItemsPanel = _itemsPanelTemplate;
+            ItemContainerStyle = _defaultStyle;
+
+            _unclipedcanvasformove = new Canvas();
+        }
+
         #region GanttRow  Static properties
         private static Style _defaultStyle;
         private static ItemsPanelTemplate _itemsPanelTemplate;

@@ -10,6 +10,12 @@ namespace MelriLia.GTP
    public class GanttRowCanvas:Windows.UI.Xaml.Controls.Canvas
    {
       private GanttRow _ganttRow;
+
+      public GanttRowCanvas()
+      {
+         PointerPressed += GanttRowCanvas_PointerPressed;
+      }
+
       public GanttRow GanttRow
       {
          get

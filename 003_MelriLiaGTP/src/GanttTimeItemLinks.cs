@@ -19,6 +19,15 @@ namespace MelriLia.GTP
 
         public Gantt OwningGanttRef { get { return _owningGanttRef; } }
 
+        internal TimeItemLinks()
+        {
+            // The items panel comes from XAML so that its type is found through this library's
+            // XAML metadata.
+            ItemsPanel = Windows.UI.Xaml.Markup.XamlReader.Load("<ItemsPanelTemplate xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' xmlns:l='using:MelriLia.GTP'><l:TimeItemLinkCanvas /></ItemsPanelTemplate>") as ItemsPanelTemplate;
+            PointerMoved += TimeItemLinks_PointerMoved;
+            PointerReleased += TimeItemLinks_PointerReleased;
+        }
+
         /// <summary>
         /// Only flags the links and invalidates measure; the work happens once in the next measure
         /// pass, however many calls arrive before it.

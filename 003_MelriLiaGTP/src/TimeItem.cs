@@ -279,6 +279,19 @@ namespace MelriLia.GTP
         private List<TimeItemLinkItem> _linksFrom;
         private List<ConflictArea> conflictAreas;
 
+        public TimeItem()
+        {
+            _linksTo = new List<TimeItemLinkItem>();
+            _linksFrom = new List<TimeItemLinkItem>();
+            conflictAreas = new List<ConflictArea>();
+            // The starting offset is far outside the row, so the item is not drawn at the origin
+            // before its first layout pass.
+            _translateTransform = new TranslateTransform() { X = -1000, Y = -1000 };
+            PointerPressed += TimeItem_PointerPressed;
+            PointerMoved += TimeItem_PointerMoved;
+            PointerReleased += TimeItem_PointerReleased;
+        }
+
         /// <summary>
         /// Forces to update of the render position of the time item on its GanttRow with an expected screen relational diff.
         /// The screen diff point values is interpreted according to the orientation of the gantt row. In a x oriented gantt row the x value is considered,

@@ -9,6 +9,11 @@ namespace MelriLia.GTP
    /// </summary>
    public class TreeViewMultiColumnRow : Grid
    {
+      public TreeViewMultiColumnRow()
+      {
+         Loaded += TreeViewMultiColumnRow_Loaded;
+         Unloaded += TreeViewMultiColumnRow_Unloaded;
+      }
 
       private void TreeViewMultiColumnRow_Loaded(object sender, RoutedEventArgs e)
       {
