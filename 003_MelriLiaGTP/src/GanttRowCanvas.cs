@@ -13,6 +13,8 @@ namespace MelriLia.GTP
 
       public GanttRowCanvas()
       {
+         // A background makes presses on the row's empty area reach the handler.
+         Background = new Windows.UI.Xaml.Media.SolidColorBrush(Windows.UI.Colors.Transparent);
          PointerPressed += GanttRowCanvas_PointerPressed;
       }
 
