@@ -170,6 +170,24 @@ namespace MelriLia.GTP.Tests
         }
 
         [Fact]
+        public void Weeks_BeginOnStartOfWeek_AndAreLabelledBySpanOrFirstDay()
+        {
+            var g = Week();
+            g.StopTime = Monday.AddDays(56);
+            g.StartOfWeek = DayOfWeek.Sunday;
+            g.InitValuesForDraw();
+            Assert.Equal(TimeResolution.weeks, g.BackgroundResolution);
+            var first = g.DeferedTextOuts.First(o => !o.longIntervall);
+            Assert.Equal(Monday.AddDays(-1), first.drawMarker);
+            Assert.Equal("1 - 7 Mar", first.text);
+            Assert.Equal(g.TimeToPixel(Monday.AddDays(6)), g.ScaleMarkersLow[0].LinePos, 6);
+
+            g.UseDayNumbersNotWeeks = true;
+            g.InitValuesForDraw();
+            Assert.Equal("1", g.DeferedTextOuts.First(o => !o.longIntervall).text);
+        }
+
+        [Fact]
         public void Boxes_ReplaceRulerLines_ButTimesOfDayKeepRulersWhenAsked()
         {
             var g = Week();
