@@ -186,16 +186,11 @@ namespace MelriLia.GTP
             }
         }
 
-        private bool _reScaleWithControl = true;
         /// <summary>
         /// True: a new size shows the same span. False: a new size keeps the pixels a time unit
         /// takes, and StopTime moves.
         /// </summary>
-        public bool ReScaleWithControl
-        {
-            get { return _reScaleWithControl; }
-            set { _reScaleWithControl = value; }
-        }
+        public bool ReScaleWithControl { get; set; } = true;
 
         private double AxisLength
         {
@@ -418,13 +413,8 @@ namespace MelriLia.GTP
 
         #region Zoom and pan
 
-        private TimeResolution _zoomIntoResolution = TimeResolution.minutes;
         /// <summary>The finest resolution a zoom may reach.</summary>
-        public TimeResolution ZoomIntoResolution
-        {
-            get { return _zoomIntoResolution; }
-            set { _zoomIntoResolution = value; }
-        }
+        public TimeResolution ZoomIntoResolution { get; set; } = TimeResolution.minutes;
 
         /// <summary>
         /// Zooms out for a positive level and in for a negative one, by 1 % a step, keeping the time
