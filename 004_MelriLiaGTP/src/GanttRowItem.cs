@@ -18,7 +18,7 @@ namespace MelriLia.GTP
 
         public GanttRowItem(): base()
         {
-            // Starts hidden; UpdatePosition turns a collapsed container visible only once
+            // Starts hidden; UpdatePosition shows a container that is not yet visible only once
             // virtualization decides it should show.
             Visibility = System.Windows.Visibility.Hidden;
         }
@@ -103,7 +103,8 @@ namespace MelriLia.GTP
         {
             if (_timeItem == null)
             {
-                if (GanttRow != null && Visibility == System.Windows.Visibility.Collapsed)
+                // A container that is not yet visible (it starts hidden) shows once virtualization decides so.
+                if (GanttRow != null && Visibility != System.Windows.Visibility.Visible)
                 {
                     Visibility suggestvis = System.Windows.Visibility.Visible;
                     if (GanttRow.OwningGanttRef != null)
