@@ -3,7 +3,7 @@ using System.Windows.Controls;
 
 namespace MelriLia.GTP
 {
-    internal class FrontAndBackCanvas : Panel
+    internal class FrontAndBackCanvas : Canvas
     {
         #region fields
 

@@ -79,9 +79,11 @@ namespace MelriLia.GTP
             {
                 _timeItem.NeedPositionUpdate(true);
                 // Measuring against the container's own size keeps the bar from growing to the
-                // offered space.
-                constraint.Width = this.Width;
-                constraint.Height = this.Height;
+                // offered space; a size that is not yet set (NaN) is left to the offered one.
+                if (!double.IsNaN(this.Width))
+                    constraint.Width = this.Width;
+                if (!double.IsNaN(this.Height))
+                    constraint.Height = this.Height;
             }
             return base.MeasureOverride(constraint);
         }
