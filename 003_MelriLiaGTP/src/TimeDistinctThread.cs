@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Windows.UI.Core;
 
 
@@ -11,7 +12,6 @@ namespace MelriLia.GTP
     /// </summary>
     public class TimeDistinctThread
     {
-        public delegate void AsyncDelegate();
         private class StopComparer : Comparer<TimeDistinctItem>
         {
             public override int Compare(TimeDistinctItem x, TimeDistinctItem y)
@@ -72,9 +72,7 @@ namespace MelriLia.GTP
             if (started)
                 throw new Exception("Already started");
             started = true;
-            AsyncDelegate asyncCaller = new AsyncDelegate(ConflictLoop);
-            asyncCaller.BeginInvoke(
-                CallbackMethod, asyncCaller);
+            CallbackMethod();
         }
 
         public bool CollectConflictNotes
@@ -84,22 +82,13 @@ namespace MelriLia.GTP
         }
 
         /// <summary>
-        /// Runs on the thread pool after ConflictLoop finishes. Results go back through the row's
-        /// dispatcher so listeners run on the UI thread. Exceptions are swallowed because an async
-        /// void method has no caller to catch them.
+        /// Runs ConflictLoop on the thread pool and goes on there once it finishes. Results go back
+        /// through the row's dispatcher so listeners run on the UI thread. Exceptions of the
+        /// dispatch are swallowed because an async void method has no caller to catch them.
         /// </summary>
-        private async void CallbackMethod(IAsyncResult ar)
+        private async void CallbackMethod()
         {
-            // Checked before and after EndInvoke so a cancellation made while waiting also stops
-            // the dispatch.
-            if (neverMind == true)
-                return;
-
-            // Retrieve the delegate. 
-            AsyncDelegate caller = (AsyncDelegate)ar.AsyncState;
-
-            // Call EndInvoke to retrieve the results. 
-            caller.EndInvoke(ar);
+            await Task.Run(ConflictLoop).ConfigureAwait(false);
 
             try
             {
