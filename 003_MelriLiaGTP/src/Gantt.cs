@@ -183,19 +183,19 @@ namespace MelriLia.GTP
                 OnDrawForeground(this, new GanttUserDrawArgs { Canvas = _userForegroundCanvas });
         }
 
-        Brush _verticalDayStripeBrush;
+        Brush _verticalDayStripeBrush = new SolidColorBrush(Windows.UI.Color.FromArgb(50, 200, 200, 200));
         public Brush VerticalDayStripeBrush
         { get { return _verticalDayStripeBrush; } set { _verticalDayStripeBrush = value; } }
 
-        bool _todayLineUse;
+        bool _todayLineUse = true;
         public bool TodayLineUse
         { get { return _todayLineUse; } set { _todayLineUse = value; } }
 
-        Brush _todayLineStroke;
+        Brush _todayLineStroke = new SolidColorBrush(Windows.UI.Color.FromArgb(50, 255, 0, 0));
         public Brush TodayLineStroke
         { get { return _todayLineStroke; } set { _todayLineStroke = value; } }
 
-        double _todayLineStrokeThickness;
+        double _todayLineStrokeThickness = 1;
         public double TodayLineStrokeThickness
         { get { return _todayLineStrokeThickness; } set { _todayLineStrokeThickness = value; } }
 
@@ -235,15 +235,15 @@ namespace MelriLia.GTP
             }
         }
 
-        bool[] verticalDayStripes_Days;
+        bool[] verticalDayStripes_Days = new bool[] { true, false, false, false, false, false, true };
         public bool[] VerticalDayStripes_Days
         { get { return verticalDayStripes_Days; } set { verticalDayStripes_Days = value; } }
 
-        TimeResolution _verticalDayStripesHighestResolution;
+        TimeResolution _verticalDayStripesHighestResolution = TimeResolution.days;
         public TimeResolution VerticalDayStripesHighestResolution
         { get { return _verticalDayStripesHighestResolution; } set { _verticalDayStripesHighestResolution = value; } }
 
-        TimeResolution _verticalDayStripesLowestResolution;
+        TimeResolution _verticalDayStripesLowestResolution = TimeResolution.days;
         public TimeResolution VerticalDayStripesLowestResolution
         { get { return _verticalDayStripesLowestResolution; } set { _verticalDayStripesLowestResolution = value; } }
 
