@@ -18,9 +18,9 @@ namespace MelriLia.GTP
 
         public GanttRowItem(): base()
         {
-            // Starts hidden; UpdatePosition shows a container that is not yet visible only once
-            // virtualization decides it should show.
-            Visibility = System.Windows.Visibility.Hidden;
+            // Starts collapsed, so it is not measured before it shows; UpdatePosition shows a
+            // container that is not yet visible only once virtualization decides it should show.
+            Visibility = System.Windows.Visibility.Collapsed;
         }
 
         public virtual void CleanForFree()
@@ -103,7 +103,7 @@ namespace MelriLia.GTP
         {
             if (_timeItem == null)
             {
-                // A container that is not yet visible (it starts hidden) shows once virtualization decides so.
+                // A container that is not yet visible (it starts collapsed) shows once virtualization decides so.
                 if (GanttRow != null && Visibility != System.Windows.Visibility.Visible)
                 {
                     Visibility suggestvis = System.Windows.Visibility.Visible;
