@@ -104,10 +104,9 @@ namespace MelriLia.GTP
             _userBackgroundCanvas = new Canvas();
             _backgroundCanvas.Children.Add(_userBackgroundCanvas);
 
+            // fill foregroundCanvas; the day stripes start there, as verticalDayStripes says
             _verticalDayStripesCanvas = new Canvas();
-            _backgroundCanvas.Children.Add(_verticalDayStripesCanvas);
-
-            // fill foregroundCanvas
+            _foregroundCanvas.Children.Add(_verticalDayStripesCanvas);
             _userForegroundCanvas = new Canvas();
             _todayLineCanvas = new Canvas();
             _foregroundCanvas.Children.Add(_userForegroundCanvas);

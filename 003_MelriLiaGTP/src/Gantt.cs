@@ -59,9 +59,10 @@ namespace MelriLia.GTP
 
             _userBackgroundCanvas = new Canvas();
             _backgroundCanvas.Children.Add(_userBackgroundCanvas);
-            _verticalDayStripesCanvas = new Canvas();
-            _backgroundCanvas.Children.Add(_verticalDayStripesCanvas);
 
+            // The day stripes start in front, as the unset verticalDayStripes says.
+            _verticalDayStripesCanvas = new Canvas();
+            _foregroundCanvas.Children.Add(_verticalDayStripesCanvas);
             _userForegroundCanvas = new Canvas();
             _foregroundCanvas.Children.Add(_userForegroundCanvas);
             _todayLineCanvas = new Canvas();
