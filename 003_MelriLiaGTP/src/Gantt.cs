@@ -827,7 +827,7 @@ namespace MelriLia.GTP
         public virtual GanttRow FindRowForTimeItem(TimeItem ti)
         {
             Point middle = ti.GetMiddlePoint();
-            GeneralTransform gtran = ti.TransformToVisual(this);
+            GeneralTransform gtran = ti.TransformToVisual(null);
             Point topleft = gtran.Transform(middle);
             var targets = VisualTreeHelper.FindElementsInHostCoordinates(topleft, this);
             foreach (UIElement t in targets)
@@ -1113,7 +1113,7 @@ namespace MelriLia.GTP
         /// </summary>
         public TimeItem TimeFromPoint(Point p)
         {
-            GeneralTransform gtran = TimeItemLinks.TransformToVisual(this);
+            GeneralTransform gtran = TimeItemLinks.TransformToVisual(null);
             var targets = VisualTreeHelper.FindElementsInHostCoordinates(gtran.Transform(p), this);
             foreach (UIElement t in targets)
             {

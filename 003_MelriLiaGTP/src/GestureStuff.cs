@@ -68,7 +68,7 @@ namespace MelriLia.GTP
         void _target_PointerReleased(object sender, PointerRoutedEventArgs e)
         {
             // Only the first intermediate point is passed on to the recognizer.
-            System.Collections.Generic.IList<PointerPoint> points = e.GetIntermediatePoints(null);
+            System.Collections.Generic.IList<PointerPoint> points = e.GetIntermediatePoints(_reference);
 			try
 			{
 				_gestureRecognizer.ProcessUpEvent(points[0]);
@@ -84,7 +84,7 @@ namespace MelriLia.GTP
         // Routes the pointer pressed event to the gesture recognizer.
         void _target_PointerPressed(object sender, PointerRoutedEventArgs e)
         {
-            System.Collections.Generic.IList<PointerPoint> points = e.GetIntermediatePoints(null);
+            System.Collections.Generic.IList<PointerPoint> points = e.GetIntermediatePoints(_reference);
 			try
 			{
 				_gestureRecognizer.ProcessDownEvent(points[0]);
