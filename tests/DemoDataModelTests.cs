@@ -83,6 +83,34 @@ namespace MelriLia.GTP.Tests
         }
 
         [Fact]
+        public void GroupingBar_ThreeLevels_GrandparentFollowsAndMovesTheWholeTree()
+        {
+            // root group > middle group > leaf row with two bars
+            var root = new TreeNodeData { IsGroupingTimeItemOwner = true };
+            var middle = new TreeNodeData { IsGroupingTimeItemOwner = true };
+            var leaf = new TreeNodeData();
+            root.SubNodes.Add(middle);
+            middle.SubNodes.Add(leaf);
+            var first = new TimeItemData(leaf) { Stop = DateTime.Today.AddDays(2) };
+            first.Start = DateTime.Today.AddDays(1);
+            var second = new TimeItemData(leaf) { Stop = DateTime.Today.AddDays(5) };
+            second.Start = DateTime.Today.AddDays(3);
+
+            second.Stop = second.Stop.AddDays(4);
+            Assert.Equal(DateTime.Today.AddDays(9), middle.TimeItemData[0].Stop);
+            Assert.Equal(DateTime.Today.AddDays(9), root.TimeItemData[0].Stop);
+            Assert.Equal(DateTime.Today.AddDays(1), root.TimeItemData[0].Start);
+
+            // Dragging the top group a day later moves the middle group and the leaf bars below it.
+            root.TimeItemData[0].Start = root.TimeItemData[0].Start.AddDays(1);
+            root.TimeItemData[0].Stop = root.TimeItemData[0].Stop.AddDays(1);
+            Assert.Equal(DateTime.Today.AddDays(2), first.Start);
+            Assert.Equal(DateTime.Today.AddDays(10), second.Stop);
+            Assert.Equal(DateTime.Today.AddDays(2), middle.TimeItemData[0].Start);
+            Assert.Equal(DateTime.Today.AddDays(10), middle.TimeItemData[0].Stop);
+        }
+
+        [Fact]
         public void GroupingBar_StartMovesEveryChildByTheSameDifference()
         {
             var root = Make(1, 3, 2, 0).RootNodes[0];

@@ -8,29 +8,24 @@ namespace DemoDataModelForGTPNET_SL_WPF
     public class TreeNodeData : INotifyPropertyChanged
     {
         /// <summary>
-        /// Only read on the root; every other node forwards the flag to its Parent.
+        /// Each node keeps its own flag.
         /// </summary>
         bool _suspendCalculations;
 
         /// <summary>
-        /// Um temporär die Berechnungen z.B. nach einem Move für alle nodes zu unterdrücken.
+        /// Um temporär die Berechnungen dieser node z.B. während eines Moves zu unterdrücken.
         /// </summary>
         public bool SuspendCalculations
         {
             get
             {
-                // The flag lives on the root, so suspending from any node suspends recalculation
-                // and child moves for the whole tree.
-                if (Parent != null)
-                    return Parent.SuspendCalculations;
+                // Only this node's recalculation and child moves are suspended, so a grouping
+                // parent or grouping child still follows while this node updates its own span.
                 return _suspendCalculations;
             }
             set
             {
-                if (Parent != null)
-                    Parent.SuspendCalculations = value;
-                else
-                    _suspendCalculations = value;
+                _suspendCalculations = value;
             }
         }
 
