@@ -587,9 +587,10 @@ namespace MelriLia.GTP
         public virtual void UnRegisterDateScaler(DateScaler dateScaler)
         {
             // A scaler only unregisters itself if it is the current one, so a stale scaler cannot
-            // clear its replacement.
+            // clear its replacement. Its event is unhooked, so it no longer invalidates this gantt.
             if (_datescaler == dateScaler)
             {
+                UnregisterDateScalerEvents();
                 IncGeneration();
                 _datescaler = null;
             }
@@ -1073,7 +1074,8 @@ namespace MelriLia.GTP
         {
             bool runningHasLessTriggers = false;
 
-            if (_rowsToSetWidthOn.Count > 0)
+            // Rows stay queued while no DateScaler is registered; they have no size to take yet.
+            if (_rowsToSetWidthOn.Count > 0 && DateScaler != null)
             {
                 runningHasLessTriggers = true;
                 // Rows are resized here, on a 100 ms dispatcher tick, instead of at once, so many

@@ -497,6 +497,7 @@ namespace MelriLia.GTP
         {
             if (_datescaler == dateScaler)
             {
+                UnregisterDateScalerEvents();
                 IncGeneration();
                 _datescaler = null;
             }
@@ -1004,13 +1005,13 @@ namespace MelriLia.GTP
         {
             bool madeUpdate = false;
 
-            if (_rowsToSetWidthOn.Count > 0)
+            if (_rowsToSetWidthOn.Count > 0 && DateScaler != null)
             {
                 madeUpdate = true;
                 // Rows are sized to the DateScaler's time extent; in normal mode the width is 1 px
                 // less than the scaler. If the extent is not yet known (0 or less), the tick
-                // returns early and keeps the queued rows and pending links for the next tick. A
-                // null DateScaler throws here.
+                // returns early and keeps the queued rows and pending links for the next tick.
+                // Without a DateScaler the rows stay queued.
                 double width = -1.0;
                 if (ScheduleMode)
                     width = DateScaler.ActualHeight;
