@@ -138,7 +138,7 @@ namespace MelriLia.GTP
       // may change after the item was freed.
       if ((d as TimeItem)._iscleanedforfree) return;
       (d as TimeItem).EnsureGanttRowItemConnection();
-      (d as TimeItem).GanttRow.CollisionDetectOutOfDate();
+      if( (d as TimeItem).GanttRow != null) (d as TimeItem).GanttRow.CollisionDetectOutOfDate();
     }
 
     protected virtual void UpdateIdentity(object oldValue, object newValue)
@@ -332,8 +332,8 @@ namespace MelriLia.GTP
         }
         
         // A block whose stop lies before its start is not sized or placed at all.
-        // NeedsPositionUpdate is still left true, so it is retried on a later pass.
-        if (timelength < 0)   return;
+        // NeedsPositionUpdate is cleared, so the next time change asks for a new pass.
+        if (timelength < 0) { NeedsPositionUpdate = false; return; }
 
         double nonTimestretch;
         double userelementnonTimestretchlength;
@@ -681,7 +681,10 @@ namespace MelriLia.GTP
         // null outprecalcedfe
         _timeItemSizedFrameworkElement = null;
         _timeItemSizedFrameworkElementName = value;
-        // and force a recalc
+        // and force a recalc: the shifted generation gets past the early return, and the unset
+        // container width lets the pass size the new element
+        _dsgen = _dsgen - 1;
+        if (_li != null) _li.Width = double.NaN;
         NeedPositionUpdate(false);
       }
     }

@@ -191,7 +191,7 @@ namespace MelriLia.GTP
             // A bar removed from its row no longer reports collision group changes.
             if ((d as TimeItem)._iscleanedforfree) return;
             (d as TimeItem).EnsureGanttRowItemConnection();
-            (d as TimeItem).GanttRow.CollisionDetectOutOfDate();
+            if ((d as TimeItem).GanttRow != null) (d as TimeItem).GanttRow.CollisionDetectOutOfDate();
         }
 
         /// <summary>
@@ -462,10 +462,13 @@ namespace MelriLia.GTP
 
 
                 // A stop before the start gives a negative length; the bar is left as it was.
-                // NeedsPositionUpdate also stays set in that case, which keeps a later
-                // NeedPositionUpdate(false) from requesting another measure.
+                // NeedsPositionUpdate is cleared, so a later NeedPositionUpdate(false) requests
+                // another measure.
                 if (timelength < 0)
+                {
+                    NeedsPositionUpdate = false;
                     return;
+                }
 
                 double designatenw;
                 double designatenh;
@@ -894,7 +897,7 @@ namespace MelriLia.GTP
         /// Normally assigned from Xaml data template. When set, the specified element is located in the visual tree
         /// and is "sized" during timeitem updates.
         /// </summary>
-        public string TimeItemSizedFrameworkElementName { get { return _timeItemSizedFrameworkElementName; } set { _timeItemSizedFrameworkElement = null; _timeItemSizedFrameworkElementName = value; NeedPositionUpdate(false); } }
+        public string TimeItemSizedFrameworkElementName { get { return _timeItemSizedFrameworkElementName; } set { _timeItemSizedFrameworkElement = null; _timeItemSizedFrameworkElementName = value; _dsgen = _dsgen - 1; if (_li != null) _li.Width = double.NaN; NeedPositionUpdate(false); } }
         private string _timeItemSizedFrameworkElementName;
 
         /// <summary>
