@@ -61,6 +61,10 @@ namespace MelriLia.GTP
         internal void CleanForFree()
         {
             if(_til != null) _til.CleanForFree();
+            // The time items drop this link, so they no longer keep it or invalidate it.
+            if (_lastKnownStartti != null) _lastKnownStartti.LinkUnConnect(false, this);
+            if (_lastKnownStopti != null) _lastKnownStopti.LinkUnConnect(true, this);
+            _lastKnownStartti = _lastKnownStopti = null;
 
             _link = null;
             _timeItemLinks = null;
@@ -459,7 +463,7 @@ namespace MelriLia.GTP
             bool straightLine = p1y == m2y;
             
             //CalculateSprops
-            if (tilTimeItemLinkStyle == TimeItemLinkStyle.SmartAccordingToClosestTimeItem || tilTimeItemLinkStyle == TimeItemLinkStyle.StartToStop)
+            if (tilTimeItemLinkStyle == TimeItemLinkStyle.StartToStart || tilTimeItemLinkStyle == TimeItemLinkStyle.StartToStop)
             {
 
                 m1y = p1x - len;
@@ -472,7 +476,7 @@ namespace MelriLia.GTP
             }
             
             //CalculateTprops
-            if (tilTimeItemLinkStyle == TimeItemLinkStyle.SmartAccordingToClosestTimeItem || tilTimeItemLinkStyle == TimeItemLinkStyle.StopToStart)
+            if (tilTimeItemLinkStyle == TimeItemLinkStyle.StartToStart || tilTimeItemLinkStyle == TimeItemLinkStyle.StopToStart)
             {
                 m2x = m2xs - len;
                 setOutZeroFor2 = true;

@@ -198,8 +198,9 @@ namespace MelriLia.GTP
             // Only reassign drags are finished here; linkCreate is not reset by this method.
             if (_ganttRowForMoveState != null && (_ganttRowForMoveState.MoveState == MoveState.linkStartReassign || _ganttRowForMoveState.MoveState == MoveState.linkStopReassign))
             {
-                TimeItemLinkItem tilink = OwningGanttRef.FocusedTimeItemLink.TimeItemLinkItem;
-                if (_mouseHasBeenMoveWhenHeld)
+                // The focused link or its container may be gone by now; the row state is reset anyway.
+                TimeItemLinkItem tilink = OwningGanttRef.FocusedTimeItemLink != null ? OwningGanttRef.FocusedTimeItemLink.TimeItemLinkItem : null;
+                if (_mouseHasBeenMoveWhenHeld && tilink != null)
                 {
                     // The old drawing is cleared before reconnecting; a drop on empty space leaves
                     // the link as it was after Update.
@@ -213,7 +214,7 @@ namespace MelriLia.GTP
                 // The state is reset before Update so the link redraws at its items, not at the
                 // pointer.
                 _ganttRowForMoveState.MoveState = MoveState.none;
-                tilink.Update();
+                if (tilink != null) tilink.Update();
             }
             _mbDown = false;
             // Resetting the drag fields stops the next click from reusing an old drop point.

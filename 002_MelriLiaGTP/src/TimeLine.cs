@@ -20,11 +20,7 @@ namespace MelriLia.GTP {
         /// <summary>
         ///  Links use stop time of both items.
         /// </summary>
-        StopToStop,
-        /// <summary>
-        ///  Links are routed according to the time item closest to the other end.
-        /// </summary>
-        SmartAccordingToClosestTimeItem
+        StopToStop
     }
 
     /// <summary>

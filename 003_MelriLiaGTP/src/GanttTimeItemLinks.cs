@@ -184,8 +184,9 @@ namespace MelriLia.GTP
             // Only reassignment is completed here; other move states are just reset below.
             if (_ganttRowForMoveState != null && (_ganttRowForMoveState.MoveState == MoveState.linkStartReassign || _ganttRowForMoveState.MoveState == MoveState.linkStopReassign)) // finally trigger the event
             {
-                TimeItemLinkItem linkitem = OwningGanttRef.FocusedTimeItemLink.TimeItemLinkItem;
-                if (_mouseHasBeenMoveWhenHeld)
+                // The focused link or its container may be gone by now; the row state is reset anyway.
+                TimeItemLinkItem linkitem = OwningGanttRef.FocusedTimeItemLink != null ? OwningGanttRef.FocusedTimeItemLink.TimeItemLinkItem : null;
+                if (_mouseHasBeenMoveWhenHeld && linkitem != null)
                 {
                     // Clears the drawn preview before reconnecting; dropping where no item is
                     // found leaves the link as it was.
@@ -199,7 +200,7 @@ namespace MelriLia.GTP
                 // The state is reset before Update so the link is redrawn from its real rectangles
                 // instead of the drag point.
                 _ganttRowForMoveState.MoveState = MoveState.none;
-                linkitem.Update();
+                if (linkitem != null) linkitem.Update();
             }
             _mbDown = false;
             // Cleared so a later drag cannot reuse this position before a move sets it again.

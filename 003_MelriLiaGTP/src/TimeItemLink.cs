@@ -26,6 +26,10 @@ namespace MelriLia.GTP
         internal void CleanForFree()
         {
             if (_til!=null) _til.CleanForFree();
+            // The time items drop this link, so they no longer keep it or invalidate it.
+            if (_lastKnownStartti != null) _lastKnownStartti.LinkUnConnect(false, this);
+            if (_lastKnownStopti != null) _lastKnownStopti.LinkUnConnect(true, this);
+            _lastKnownStartti = _lastKnownStopti = null;
             _link = null;
             _timeItemLinks = null;
         }

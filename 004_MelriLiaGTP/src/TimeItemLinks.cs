@@ -212,8 +212,9 @@ namespace MelriLia.GTP
             if (_ganttRowForMoveState != null && (_ganttRowForMoveState.MoveState == MoveState.linkStartReassign ||
                     _ganttRowForMoveState.MoveState == MoveState.linkStopReassign))
             {
-                TimeItemLinkItem li = OwningGanttRef.FocusedTimeItemLink.TimeItemLinkItem;
-                if (_mouseHasBeenMoveWhenHeld)
+                // The focused link or its container may be gone by now; the row state is reset anyway.
+                TimeItemLinkItem li = OwningGanttRef.FocusedTimeItemLink != null ? OwningGanttRef.FocusedTimeItemLink.TimeItemLinkItem : null;
+                if (_mouseHasBeenMoveWhenHeld && li != null)
                 {
                     // The old drawing is cleared before connecting so the drag preview does not
                     // stay on screen.
@@ -225,7 +226,7 @@ namespace MelriLia.GTP
                     }
                 }
                 _ganttRowForMoveState.MoveState = MoveState.none;
-                li.Update();
+                if (li != null) li.Update();
             }
 
             // All drag state is reset on every release, including releases with no drag started.
