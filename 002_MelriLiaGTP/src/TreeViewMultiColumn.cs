@@ -57,6 +57,7 @@ namespace MelriLia.GTP
           }
         }
 
+        tmcr.Clip = rg;
         double d = Math.Max(1, MaxWidth - tmcr.LevelReduce - 2);
         if (!(tmcr.Width == d)) tmcr.Width = d;
       }
@@ -84,8 +85,8 @@ namespace MelriLia.GTP
 
     private void TreeViewMultiColumnRow_Unloaded(object sender, RoutedEventArgs e)
     {
+      // The coordinator itself stays set, so Loaded registers the row again.
       if (MultiColumnCoordinator != null) MultiColumnCoordinator.UnReg(this);
-      MultiColumnCoordinator = null;
     }
 
     private double bg;

@@ -69,6 +69,7 @@ namespace MelriLia.GTP
                }
             }
 
+            currow.Clip = recGeo;
             // Row width is MaxWidth less the level reduce and 2 more, at least 1; MaxWidth 500 and
             // reduce 40 give 458.
             double dblWidth = Math.Max(1,MaxWidth - currow.LevelReduce - 2);

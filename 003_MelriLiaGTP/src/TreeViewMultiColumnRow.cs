@@ -23,13 +23,9 @@ namespace MelriLia.GTP
 
       private void TreeViewMultiColumnRow_Unloaded(object sender, RoutedEventArgs e)
       {
+         // The coordinator itself stays set, so Loaded registers the row again.
          if (this.MultiColumnCoordinator != null)
             this.MultiColumnCoordinator.UnReg(this);
-
-         // Clearing the property also runs the change callback, which unregisters again; the
-         // repeat does nothing because UnReg checks membership.
-         this.MultiColumnCoordinator = null;
-
       }
 
       private double bd;

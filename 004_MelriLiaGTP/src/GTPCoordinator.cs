@@ -70,6 +70,7 @@ namespace MelriLia.GTP
                     }
                 }
 
+                r.Clip = myRectangleGeometry;
                 double wanted = Math.Max(1, this.MaxWidth - r.LevelReduce - 2);
 
                 if (r.Width != wanted)
@@ -108,9 +109,9 @@ namespace MelriLia.GTP
 
         void TreeViewMultiColumnRow_Unloaded(object sender, RoutedEventArgs e)
         {
+            // The coordinator itself stays set, so Loaded registers the row again.
             if (this.MultiColumnCoordinator != null)
                 this.MultiColumnCoordinator.UnReg(this);
-            this.MultiColumnCoordinator = null;
         }
 
         public double LevelReduce
