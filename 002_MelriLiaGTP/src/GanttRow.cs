@@ -250,7 +250,8 @@ public class GanttRow : ListBox
             ItemsSource = null;
 
             _owningGanttRef = null;
-            _dateScalerDirectlyAssigned = null;
+            // Through the property, so the old scaler's event handler is removed as well.
+            DateScaler = null;
         
         }
 
@@ -319,12 +320,12 @@ public class GanttRow : ListBox
         /// </summary>
         protected override Size ArrangeOverride(Size availableSize)
         {
+            // Reset before positioning, with or without a gantt, so a later InvalidateTimeItems
+            // can request another measure pass.
+            _invalidTimeItems = false;
             if (OwningGanttRef != null)
             {
              bool isv = MyExtensions.IsVisible(this, OwningGanttRef);
-             // Reset before positioning so a later InvalidateTimeItems can request another measure
-             // pass.
-             _invalidTimeItems = false;             
              
              _isvis = isv;
             
@@ -907,7 +908,7 @@ public class GanttRow : ListBox
             set
             {
                 _CollisionDetect = value;
-                InvalidateArrange();               
+                CollisionDetectOutOfDate();
             }
         }
   internal void CollisionDetectOutOfDate()

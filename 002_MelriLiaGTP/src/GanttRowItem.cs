@@ -152,7 +152,7 @@ namespace MelriLia.GTP
                 }
             }
 
-            if (_timeItem != null && (false == GanttRow.IsThisPartOfCurrentMove(_timeItem)))
+            if (_timeItem != null && (null != GanttRow) && (false == GanttRow.IsThisPartOfCurrentMove(_timeItem)))
             {
                 _timeItem.UpdatePosition();
             }

@@ -291,7 +291,8 @@ namespace MelriLia.GTP
             this.SelectedItem = null;
             this.ItemsSource = null;
             _owningGanttRef = null;
-            _dateScalerDirectlyAssigned = null;
+            // Through the property, so the old scaler's event handler is removed as well.
+            DateScaler = null;
         }
 
         #endregion
@@ -365,13 +366,13 @@ namespace MelriLia.GTP
         private bool _isvis = false;
         protected override global::Windows.Foundation.Size ArrangeOverride(global::Windows.Foundation.Size availableSize)
         {
+            _invalidTimeItems = false; // no matter the status, if the DateScaler is changed, its Items are invalidated with this change
             if (OwningGanttRef != null)
             {
                 bool vis = this.IsVisible(OwningGanttRef);
                 // Collision detection and the row position are updated only when the row belongs
                 // to a gantt. Item positions are refreshed only while the row is on screen, which
                 // keeps off-screen rows cheap.
-                _invalidTimeItems = false; // no matter the status, if the DateScaler is changed, its Items are invalidated with this change
 
                 if (vis != _isvis)
                 {
@@ -920,7 +921,7 @@ namespace MelriLia.GTP
             {
                 _normalParent.UpdateLayout();
 
-                gt = _normalParent.TransformToVisual(_unclipedcanvasformove);
+                gt = _normalParent.TransformToVisual(_unclipedcanvasformove.Parent as Panel);
                 p = gt.Transform(new Point(0, 0));
             }
             itransform.X = p.X;
@@ -983,7 +984,7 @@ namespace MelriLia.GTP
             set
             {
                 _CollisionDetect = value;
-                InvalidateArrange();
+                CollisionDetectOutOfDate();
             }
         }
         private bool _collisionDetectOutOfDate = false;

@@ -130,8 +130,8 @@ namespace MelriLia.GTP
             }
 
             // Items taking part in the current move are skipped so this update does not fight the
-            // drag.
-            if (_timeItem != null && !this.GanttRow.IsThisPartOfCurrentMove(_timeItem))
+            // drag. Without an owning row there is nothing to place the item in.
+            if (_timeItem != null && this.GanttRow != null && !this.GanttRow.IsThisPartOfCurrentMove(_timeItem))
             {
                 _timeItem.UpdatePosition();
             }

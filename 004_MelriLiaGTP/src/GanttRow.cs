@@ -330,9 +330,8 @@ namespace MelriLia.GTP
 			this.SelectedItem = null;
 			this.ItemsSource = null;
             _owningGanttRef = null;
-            // Assigns the field directly, so the handler attached in the DateScaler setter stays
-            // attached.
-            this._dateScalerDirectlyAssigned = null;
+            // Through the property, so the handler attached in the DateScaler setter is removed.
+            this.DateScaler = null;
 		}
 
         DateScaler _dateScalerDirectlyAssigned;
@@ -397,12 +396,11 @@ namespace MelriLia.GTP
 		/// </summary>
 		protected override Size ArrangeOverride(Size availableSize)
 		{
+            // Cleared with or without a Gantt, so the next invalidate measures the row again.
+            _invalidTimeItems = false;
 			if (OwningGanttRef != null)
 			{
 				bool invis = MyExtensions.IsVisible(this, OwningGanttRef);
-                // Arrange only clears the flag while a Gantt owns the row, so a detached row keeps
-                // re-measuring on each invalidate.
-                _invalidTimeItems = false;
                 _isvis = invis;
 
 				if (_collisionDetectOutOfDate) DoCollisionDetect();
@@ -887,14 +885,14 @@ namespace MelriLia.GTP
 		internal void RefreshTransformForMoveCanvas()
 		{
 			// An offset of (0,0) is taken as layout not done yet: the parent is laid out, and the
-			// offset is measured against the move canvas instead.
+			// offset is measured again.
 			GeneralTransform t = this._normalParent.TransformToVisual(_unclipedcanvasformove.Parent as Panel);
 			TranslateTransform tt = new TranslateTransform();
 			Point p = t.Transform(new Point());
 			if (p.X == 0 && p.Y == 0)
 			{
 				_normalParent.UpdateLayout();
-				t = this._normalParent.TransformToVisual(_unclipedcanvasformove);
+				t = this._normalParent.TransformToVisual(_unclipedcanvasformove.Parent as Panel);
 				p = t.Transform(new Point());
 			}
 			tt.X = p.X;
@@ -954,7 +952,7 @@ namespace MelriLia.GTP
             set
             {
                 _CollisionDetect = value;
-                this.InvalidateArrange();
+                this.CollisionDetectOutOfDate();
             }
         }
 

@@ -149,7 +149,7 @@ namespace MelriLia.GTP
                 }
             }
 
-            if (_timeItem != null && !GanttRow.IsThisPartOfCurrentMove(_timeItem))
+            if (_timeItem != null && GanttRow != null && !GanttRow.IsThisPartOfCurrentMove(_timeItem))
             {
                 _timeItem.UpdatePosition();
             }
