@@ -113,6 +113,8 @@ namespace MelriLia.GTP
             {
                 ReturnResults();
             }
+            else
+                started = false;
         }
 
 

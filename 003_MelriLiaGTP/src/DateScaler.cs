@@ -1260,7 +1260,7 @@ namespace MelriLia.GTP
 					{
 					if (!sm.LongIntervall)
 						if (_dateScalerGeneric.RulerIsApplicable(sm))
-							return;
+							continue;
 
 					double l = sm.LinePos;
 					if (!((pixmax < l) || (pixmin > l)))

@@ -93,7 +93,10 @@ namespace MelriLia.GTP
             try
             {
                 if (neverMind == true)
+                {
+                    started = false;
                     return;
+                }
                 await ganttRowToInvalidate.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
                 {
                     ReturnResults();
