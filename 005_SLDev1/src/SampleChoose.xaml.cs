@@ -13,8 +13,8 @@ namespace SLDev1
         {
             InitializeComponent();
             // Deferred until after construction so the display area exists; if the toolkit tree
-            // view sample throws, the Imdb sample is shown instead.
-            Dispatcher.BeginInvoke(() => { try { Sample3_Click(null, null); } catch { Sample4_Click(null, null); } });
+            // view sample could not be built, the Imdb sample is shown instead.
+            Dispatcher.BeginInvoke(() => { Sample3_Click(null, null); if (SampleDisplayArea.Children.Count == 0) Sample4_Click(null, null); });
         }
 
         private void Sample1_Click(object sender, RoutedEventArgs e)
