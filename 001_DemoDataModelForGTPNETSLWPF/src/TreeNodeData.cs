@@ -59,9 +59,9 @@ namespace DemoDataModelForGTPNET_SL_WPF
             // Any change to the child list re-stamps Parent on every current child. A node's
             // Parent is set only once it is in the collection, and a removed node keeps its old
             // Parent.
-            foreach (TreeNodeData parent in _subNodes)
+            foreach (TreeNodeData subNode in _subNodes)
             {
-                parent.Parent = this;
+                subNode.Parent = this;
             }
         }
 
