@@ -39,11 +39,10 @@ namespace MelriLia.GTP
                 if ( _owningGantt.DateScaler.IsVisible(null))
                 {
 
-                    var ttt = _owningGantt.DateScaler;
                     // Position of the date scaler's origin in this panel's coordinates, so that
                     // scrolling or a layout shift, and not only a scale change, triggers a
                     // refresh.
-                    var datePos = ttt.TransformToVisual(this).Transform(new Point(0, 0));
+                    var datePos = _owningGantt.DateScaler.TransformToVisual(this).Transform(new Point(0, 0));
                     // Refreshes only when the scaler generation changed, the scaler moved, or the
                     // gantt generation advanced since the last update, so repeated arrange passes
                     // do not rebuild the layers.

@@ -700,7 +700,7 @@ namespace MelriLia.GTP
                         // The previous guard value is saved and restored rather than reset to
                         // false. That way a nested call made from inside SelectionChanged does not
                         // drop the outer guard.
-                        bool b = _inselchange;
+                        bool wasInSelChange = _inselchange;
                         try
                         {
                             _inselchange = true;
@@ -714,7 +714,7 @@ namespace MelriLia.GTP
                         }
                         finally
                         {
-                            _inselchange = b;
+                            _inselchange = wasInSelChange;
                         }
                     }
                 }
@@ -734,7 +734,7 @@ namespace MelriLia.GTP
             if (timeItem != null && _selectedTimeItems.IndexOf(timeItem) == -1)
             {
                 _selectedTimeItems.Add(timeItem);
-                bool b = _inselchange;
+                bool wasInSelChange = _inselchange;
                 try
                 {
                     _inselchange = true;
@@ -744,7 +744,7 @@ namespace MelriLia.GTP
                 }
                 finally
                 {
-                    _inselchange = b;
+                    _inselchange = wasInSelChange;
                 }
             }
             // Any change to the item selection, even a call with null, takes focus away from the
@@ -1072,12 +1072,12 @@ namespace MelriLia.GTP
 
         void _rowWidthTimer_Tick(object sender, EventArgs e)
         {
-            bool runningHasLessTriggers = false;
+            bool madeUpdate = false;
 
             // Rows stay queued while no DateScaler is registered; they have no size to take yet.
             if (_rowsToSetWidthOn.Count > 0 && DateScaler != null)
             {
-                runningHasLessTriggers = true;
+                madeUpdate = true;
                 // Rows are resized here, on a 100 ms dispatcher tick, instead of at once, so many
                 // resize requests in one burst collapse into a single pass. The timer stops itself
                 // after more than five ticks in a row with no work (about 600 ms idle), and
@@ -1091,8 +1091,6 @@ namespace MelriLia.GTP
                 // check edge conditions
                 if (val <= 0)
                     return;
-
-                long currGen = DateScaler.Datescalergeneration;
 
                 foreach (GanttRow r in _rowsToSetWidthOn)
                 {
@@ -1118,28 +1116,28 @@ namespace MelriLia.GTP
 
             if (_asyncCallInvalidateLinks)
             {
-                runningHasLessTriggers = true;
+                madeUpdate = true;
                 this.TimeItemLinks.InvalidateLinks();
                 _asyncCallInvalidateLinks = false;
             }
 
             if (_linksToTryAndUpdateAsync.Count > 0)
             {
-                runningHasLessTriggers = true;
+                madeUpdate = true;
                 
                 // The set is cleared only after every link has been tried. TryToUpdate must not
                 // queue the same link again through HandleAsyncLinkUpdate while this loop runs,
                 // because adding to a HashSet during enumeration throws.
-                foreach (TimeItemLinkItem tiui in _linksToTryAndUpdateAsync)
+                foreach (TimeItemLinkItem tili in _linksToTryAndUpdateAsync)
                 {
-                    tiui.TryToUpdate(this);
+                    tili.TryToUpdate(this);
                 }
                 _linksToTryAndUpdateAsync.Clear();
             }
 
             // A tick counts as busy if any of the three queues had work. After more than five idle
             // ticks in a row the timer is torn down, so an idle chart holds no running timer.
-            if (runningHasLessTriggers)
+            if (madeUpdate)
             {
                 _rowWidthTimerEmptyRuns = 0;
             }

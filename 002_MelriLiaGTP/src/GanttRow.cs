@@ -58,15 +58,13 @@ public class GanttRow : ListBox
         {
             string sNS = "xmlns:l='clr-namespace:MelriLia.GTP;assembly=GTP.NET.SL'";
 
-                ItemsPanelTemplate ip =
+                _itemsPanelTemplate =
                     System.Windows.Markup.XamlReader.Load(
                     "<ItemsPanelTemplate xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' " + sNS + ">" +
                         "<l:GanttRowCanvas/>" +
                     "</ItemsPanelTemplate>") as ItemsPanelTemplate;
-                _itemsPanelTemplate = ip;
-                Style s = System.Windows.Markup.XamlReader.Load(
+                _defaultStyle = System.Windows.Markup.XamlReader.Load(
             @"<Style xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' " + sNS + @" TargetType='l:GanttRowItem'><Setter Property='Template'>  <Setter.Value>     <ControlTemplate  TargetType='l:GanttRowItem'>       <Grid         Name='Border'         Background='transparent'>         <ContentPresenter Margin='2,2,2,2'/>       </Grid>     </ControlTemplate>   </Setter.Value>  </Setter></Style>") as Style;
-                _defaultStyle = s;
         }
         #endregion
 
@@ -282,11 +280,7 @@ public class GanttRow : ListBox
             {
                 if (_dateScalerDirectlyAssigned == null)
                 {
-                    DateScaler ds = GanttDateScaler;
-                    if (ds != null)
-                        return ds;
-                    else
-                        return null;
+                    return GanttDateScaler;
                 }
                 else
                     return _dateScalerDirectlyAssigned;
@@ -325,9 +319,7 @@ public class GanttRow : ListBox
             _invalidTimeItems = false;
             if (OwningGanttRef != null)
             {
-             bool isv = MyExtensions.IsVisible(this, OwningGanttRef);
-             
-             _isvis = isv;
+             _isvis = MyExtensions.IsVisible(this, OwningGanttRef);
             
              if (_collisionDetectOutOfDate) DoCollisionDetect();
              UpdatePosition();
@@ -463,11 +455,11 @@ public class GanttRow : ListBox
         {
          if ((OwningGanttRef != null) && (EffectiveDateScaler != null))
           {
-            DependencyObject attachedToo = VisualTreeHelper.GetParent(this)  ;
-            if (attachedToo is UIElement)
+            DependencyObject parent = VisualTreeHelper.GetParent(this)  ;
+            if (parent is UIElement)
             {
              GeneralTransform gt =
-                 EffectiveDateScaler.TransformToVisual(attachedToo as UIElement);
+                 EffectiveDateScaler.TransformToVisual(parent as UIElement);
                      Point absolutePositionInCanvas = gt.Transform(new Point(0, 0));
 
              if (EffectiveDateScaler.ScheduleMode)
@@ -584,10 +576,10 @@ public class GanttRow : ListBox
             {
              if (_movestate != value)
              {
-              MoveState senta = _movestate;
+              MoveState oldState = _movestate;
               _movestate = value;
               if (OwningGanttRef != null)
-               OwningGanttRef.UpdateMoveState(this, senta, _movestate);
+               OwningGanttRef.UpdateMoveState(this, oldState, _movestate);
              }
             }
         }
@@ -615,10 +607,9 @@ public class GanttRow : ListBox
           if (timeItem.AllowMove)
            MoveState = MelriLia.GTP.MoveState.move;
 
-          Point pOfTimeItem = positionInTimeItem;
-          if (timeItem.PointInResizeWArea(pOfTimeItem))
+          if (timeItem.PointInResizeWArea(positionInTimeItem))
            MoveState = MelriLia.GTP.MoveState.resizew;
-          else if (timeItem.PointInResizeEArea(pOfTimeItem))
+          else if (timeItem.PointInResizeEArea(positionInTimeItem))
            MoveState = MelriLia.GTP.MoveState.resizee;
          }
 
@@ -923,7 +914,7 @@ public class GanttRow : ListBox
         private int subColumnsFromCollisionDetect = 0;
   private void CollisionDetectCallback(object sender, EventArgs e)
   {
-            int maxsibcolointhisrun = 0;
+            int maxSubColumn = 0;
    for (int i = 0; i < tdt.List.Count; i++)
    {
     TimeDistinctItem tdi = tdt.List[i];
@@ -942,24 +933,24 @@ public class GanttRow : ListBox
                     // positions 0 and 1 both give 0.
                     tdi.Reference.SubColumn = (tdi.DistinctPosition - 1) * CollisionTimeItemOffset;
                    }
-                    maxsibcolointhisrun = Math.Max(maxsibcolointhisrun, tdi.DistinctPosition);
+                    maxSubColumn = Math.Max(maxSubColumn, tdi.DistinctPosition);
 
                     // One timestamp is shared by the update and the drop so conflict areas
                     // refreshed in this run survive and all older ones are removed; when notes are
                     // not collected every area is dropped.
-                    DateTime ttt = DateTime.Now;
+                    DateTime tstamp = DateTime.Now;
                     if (tdt.CollectConflictNotes)
                     {
                         if (tdi.CollisionNotes != null)
                         {
-                            tdi.Reference.UpdateConflictAreas(tdi.CollisionNotes, ttt);
+                            tdi.Reference.UpdateConflictAreas(tdi.CollisionNotes, tstamp);
                         }
                     }
 
-                    tdi.Reference.DropAllConflictAreasNonEqualToTimeStamp(ttt);
+                    tdi.Reference.DropAllConflictAreasNonEqualToTimeStamp(tstamp);
     }
    }
-            subColumnsFromCollisionDetect = maxsibcolointhisrun;
+            subColumnsFromCollisionDetect = maxSubColumn;
 
    if (IncreaseRowHeightOnCollision)
    {
@@ -1018,7 +1009,7 @@ public class GanttRow : ListBox
    get { return (double)GetValue(IncreaseRow_StartHeightProperty); } 
    set { SetValue(IncreaseRow_StartHeightProperty, value); } 
   }
-        public static DependencyProperty IncreaseRow_StartHeightProperty = DependencyProperty.Register("IncreaseRow_StartHeight", typeof(double), typeof(GanttRow), new PropertyMetadata((double)20d, new PropertyChangedCallback(IncreaseRow_StartHeightChanged)));
+        public static DependencyProperty IncreaseRow_StartHeightProperty = DependencyProperty.Register("IncreaseRow_StartHeight", typeof(double), typeof(GanttRow), new PropertyMetadata(20d, new PropertyChangedCallback(IncreaseRow_StartHeightChanged)));
         private static void IncreaseRow_StartHeightChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
         }
@@ -1034,7 +1025,7 @@ public class GanttRow : ListBox
         }
         private static void CollisionTimeItemOffsetChanged(DependencyObject d, DependencyPropertyChangedEventArgs e){ }
 
-        public static DependencyProperty CollisionTimeItemOffsetProperty = DependencyProperty.Register("CollisionTimeItemOffset", typeof(double), typeof(GanttRow), new PropertyMetadata((double)5, new PropertyChangedCallback(CollisionTimeItemOffsetChanged)));
+        public static DependencyProperty CollisionTimeItemOffsetProperty = DependencyProperty.Register("CollisionTimeItemOffset", typeof(double), typeof(GanttRow), new PropertyMetadata(5d, new PropertyChangedCallback(CollisionTimeItemOffsetChanged)));
 
         /// <summary>
         /// Any earlier run is told to stop before a new one starts so a late result from stale data
@@ -1187,18 +1178,18 @@ public class GanttRow : ListBox
 
         private void GanttRow_LayoutUpdated(object sender, EventArgs e)
         {
-            bool dod = false;
+            bool layoutUpdatedHasChangedSomething = false;
             // ShowStatus mirrors actual visibility; when it flips, the row re-arranges and the
             // gantt is told.
             if (MyExtensions.IsVisible(this, OwningGanttRef) != ShowStatus)
             {
              ShowStatus = !ShowStatus;
              InvalidateArrange();
-             dod = true;
+             layoutUpdatedHasChangedSomething = true;
              if (OwningGanttRef != null)
              {
               OwningGanttRef.GanttRowChangedVisibleStatus(this,ShowStatus);
-              dod = true;
+              layoutUpdatedHasChangedSomething = true;
              }
             }
             // A row that was off screen at its last arrange skipped item updates, so entering the
@@ -1206,9 +1197,9 @@ public class GanttRow : ListBox
             if ((_rowvisibleOnLastArrange != RowScreenStatus.onscreen) && (CurrentlyOnScreen() == RowScreenStatus.onscreen))
             {
              InvalidateArrange();
-             dod = true;
+             layoutUpdatedHasChangedSomething = true;
             }
-            if (dod && OwningGanttRef!=null)
+            if (layoutUpdatedHasChangedSomething && OwningGanttRef!=null)
              OwningGanttRef.InvalidateLinks();
 
             if ((OwningGanttRef != null) &&(EffectiveDateScaler!= null))
