@@ -261,7 +261,7 @@ namespace MelriLia.GTP
 
     #endregion
 
-    #region PositionUpdatesAsync2
+    #region PositionUpdatesAsync
     internal virtual void UpdatePositionAsync()
     {
       //all sets to 0 -> means moved by Mouseoperations
@@ -335,22 +335,22 @@ namespace MelriLia.GTP
         // NeedsPositionUpdate is cleared, so the next time change asks for a new pass.
         if (timelength < 0) { NeedsPositionUpdate = false; return; }
 
-        double nonTimestretch;
-        double userelementnonTimestretchlength;
+        double elementWidth;
+        double elementHeight;
 
         if (!ds.ScheduleMode)
         {
-          nonTimestretch = timelength;
-          userelementnonTimestretchlength = Height;
+          elementWidth = timelength;
+          elementHeight = Height;
         }
         else
         {
-          userelementnonTimestretchlength = timelength;
-          nonTimestretch = Width;
+          elementHeight = timelength;
+          elementWidth = Width;
         }
         
-        double neededPresenterLength = nonTimestretch + _cp.Margin.Left + _cp.Margin.Right;
-        double neededPresenterHeight = userelementnonTimestretchlength +_cp.Margin.Top + _cp.Margin.Bottom;
+        double presenterWidth = elementWidth + _cp.Margin.Left + _cp.Margin.Right;
+        double presenterHeight = elementHeight +_cp.Margin.Top + _cp.Margin.Bottom;
 
         bool visOnScr = ShouldOrWillBeOnScreen(ds, startpos, stoppos) && _li.GanttRow.RowvisibleOnLastArrange == RowScreenStatus.onscreen;
 
@@ -358,24 +358,24 @@ namespace MelriLia.GTP
         // cheap to lay out.
         if (!visOnScr)
         {
-          neededPresenterLength = 0;
-          neededPresenterHeight = 0;
+          presenterWidth = 0;
+          presenterHeight = 0;
         }
 
         bool somethingupdated = false;
-        if (NotEq(neededPresenterLength, _li.Width) || NotEq(neededPresenterHeight, _li.Height))
+        if (NotEq(presenterWidth, _li.Width) || NotEq(presenterHeight, _li.Height))
         {
           // Only resize when the change is more than half a pixel, or the size is still NaN. This
           // stops the size flickering from sub-pixel rounding.
           if (
             Double.IsNaN(_li.Width)
           || Double.IsNaN(_li.Height)
-          || Math.Abs(neededPresenterLength - _li.Width) > 0.5
-          || Math.Abs(neededPresenterHeight - _li.Height) > 0.5
+          || Math.Abs(presenterWidth - _li.Width) > 0.5
+          || Math.Abs(presenterHeight - _li.Height) > 0.5
           )
           {
             somethingupdated = true;
-            UpdateTISize(nonTimestretch, userelementnonTimestretchlength, neededPresenterLength, neededPresenterHeight);
+            UpdateTISize(elementWidth, elementHeight, presenterWidth, presenterHeight);
           }
         }
         // Position is applied even without a resize while visible, because a move alone does not
@@ -431,31 +431,31 @@ namespace MelriLia.GTP
 
       if (UserDrawn)
       {
-        bool gotw = false;
-        bool goth = false;
+        bool widthSet = false;
+        bool heightSet = false;
           
         if (!double.IsInfinity(w) && NotRidicolous(w)) 
         {
-          gotw = true;
+          widthSet = true;
           Width = w;
         }
         if (!double.IsInfinity(h) && NotRidicolous(h)) 
         {
-          goth = true;
+          heightSet = true;
           Height = h;
         }
         // The row's custom drawing runs only once both width and height were accepted.
-        if (gotw && goth) _li.GanttRow.UserDrawTimeItem(this);
+        if (widthSet && heightSet) _li.GanttRow.UserDrawTimeItem(this);
       }
       else
       {
         // If a named inner element is configured, it gets the time-based size and the TimeItem
         // itself is left unsized.
-        FrameworkElement usetiie = EnsureTimeItemSizedFE();
-        if(usetiie != null)
+        FrameworkElement sizedElement = EnsureTimeItemSizedFE();
+        if(sizedElement != null)
         {
-          if (!double.IsInfinity(w)) usetiie.Width = w;
-          if (!double.IsInfinity(h)) usetiie.Height = h;
+          if (!double.IsInfinity(w)) sizedElement.Width = w;
+          if (!double.IsInfinity(h)) sizedElement.Height = h;
         }
         else
         {
@@ -744,8 +744,8 @@ namespace MelriLia.GTP
       // The presenter is detached from its panel so the visual no longer takes part in layout. _li
       // is cleared first, so later callbacks find no row.
       ContentPresenter cp = ContentPresenter;
-      Panel pp = VisualTreeHelper.GetParent(cp) as Panel;
-      if (pp != null) pp.Children.Remove(cp);
+      Panel parentPanel = VisualTreeHelper.GetParent(cp) as Panel;
+      if (parentPanel != null) parentPanel.Children.Remove(cp);
       _timeItemSizedFrameworkElement = null;
       DataContext = null;
     }
@@ -885,10 +885,9 @@ namespace MelriLia.GTP
 
         GetMovableAndParent(out moveable, out moveparent);
 
-        Panel np = moveparent;
-        np.Children.Remove(moveable);
-        NormalParent = np;
-        (unclipedcanvasformove as Panel).Children.Add(moveable);
+        moveparent.Children.Remove(moveable);
+        NormalParent = moveparent;
+        unclipedcanvasformove.Children.Add(moveable);
         moveable.RenderTransform = _translateTransform;
       }
       finally
@@ -924,7 +923,7 @@ namespace MelriLia.GTP
         // IdentityChanged ignores the resulting churn because _insidecanvasmove is set.
         object dc = this.DataContext;
         this.DataContext = null;
-        (unclipedcanvasformove as Panel).Children.Remove(moveable);
+        unclipedcanvasformove.Children.Remove(moveable);
         NormalParent.Children.Add(moveable);
         moveable.RenderTransform = null;
         GanttRowItem.TimeItem.DataContext = dc;
