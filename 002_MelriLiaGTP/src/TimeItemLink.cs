@@ -31,13 +31,13 @@ namespace MelriLia.GTP
 
         public object StartIdentity
         {
-            get { return (object)GetValue(StartIdentityProperty); }
+            get { return GetValue(StartIdentityProperty); }
             set { SetValue(StartIdentityProperty, value); }
         }
 
         public object StopIdentity
         {
-            get { return (object)GetValue(StopIdentityProperty); }
+            get { return GetValue(StopIdentityProperty); }
             set { SetValue(StopIdentityProperty, value); }
         }
 

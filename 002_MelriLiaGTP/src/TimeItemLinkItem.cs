@@ -445,115 +445,115 @@ namespace MelriLia.GTP
                 startDrawRect = new Rect(startDrawRect.Y, startDrawRect.X, startDrawRect.Height, startDrawRect.Width);
             }
             
-            double p1y = sp.Y;
+            double sy = sp.Y;
                                                                                        
-            double m1x;
-            double m2y = tp.Y;
+            double cy;
+            double ty = tp.Y;
                                        
-            double p1x = sp.X;
+            double sx = sp.X;
                         
-            double m1y;
-            double m2x;
-            double m2xs = tp.X;
+            double cx1;
+            double cx2;
+            double tx = tp.X;
 
             bool setOutZeroFor1;
             bool setOutZeroFor2;
             // With the two ends on the same line the middle run can go straight or detour below
             // the start bar.
-            bool straightLine = p1y == m2y;
+            bool straightLine = sy == ty;
             
             //CalculateSprops
             if (tilTimeItemLinkStyle == TimeItemLinkStyle.StartToStart || tilTimeItemLinkStyle == TimeItemLinkStyle.StartToStop)
             {
 
-                m1y = p1x - len;
+                cx1 = sx - len;
                 setOutZeroFor1 = true;
             }
             else
             {
-                m1y = p1x + len;
+                cx1 = sx + len;
                 setOutZeroFor1 = false;
             }
             
             //CalculateTprops
             if (tilTimeItemLinkStyle == TimeItemLinkStyle.StartToStart || tilTimeItemLinkStyle == TimeItemLinkStyle.StopToStart)
             {
-                m2x = m2xs - len;
+                cx2 = tx - len;
                 setOutZeroFor2 = true;
             }
             else
             {
-                m2x = m2xs + len;
+                cx2 = tx + len;
                 setOutZeroFor2 = false;
             }
 
-            bool doM3 = true;
+            bool usecx1 = true;
             // If the start stub already lies between the start and the target stub, the vertical
             // jog is placed at the target stub and the extra bend disappears.
-            if (p1x < m1y && m1y < m2x)
+            if (sx < cx1 && cx1 < cx2)
             {
 
-                doM3 = false;
+                usecx1 = false;
             }
-            else if (p1x > m1y && m1y > m2x)
+            else if (sx > cx1 && cx1 > cx2)
             {
 
-                doM3 = false;
+                usecx1 = false;
             }
 
-            if (!doM3)
+            if (!usecx1)
             {
-                if (!straightLine) m1y = m2x;
+                if (!straightLine) cx1 = cx2;
             }
 
-            if (doM3)
+            if (usecx1)
             {
                 // Likewise, if the target stub lies between the start stub and the end point, the
                 // jog moves to the start stub.
-                if (m1y < m2x && m2x < m2xs)
+                if (cx1 < cx2 && cx2 < tx)
                 {
-                    doM3 = false;
+                    usecx1 = false;
                 }
-                else if (m1y > m2x && m2x > m2xs)
+                else if (cx1 > cx2 && cx2 > tx)
                 {
-                    doM3 = false;
+                    usecx1 = false;
                 }
 
-                if (!doM3)
+                if (!usecx1)
                 {
-                    if (!straightLine) m2x = m1y;
+                    if (!straightLine) cx2 = cx1;
                 }
             }
 
             if (straightLine)
             {
-                if (!((!(p1x < m2xs) || setOutZeroFor1 || !setOutZeroFor2)
-                   && (!(p1x > m2xs && setOutZeroFor1) || setOutZeroFor2)))
+                if (!((!(sx < tx) || setOutZeroFor1 || !setOutZeroFor2)
+                   && (!(sx > tx && setOutZeroFor1) || setOutZeroFor2)))
                 {
-                    m1x = p1y;
+                    cy = sy;
                 }
                 else
                 {
                     // Detour 3 pixels below the start bar so the line does not run through it.
-                    m1x = startDrawRect.Bottom + 3;
+                    cy = startDrawRect.Bottom + 3;
                 }
             }
             else
             {
                 // The middle run goes toward the target row but stays at least 3 pixels outside
                 // the start bar's edge.
-                if (p1y > m2y) m1x = Math.Max(m2y, startDrawRect.Top - 3); else m1x = Math.Min(m2y, startDrawRect.Bottom + 3);
+                if (sy > ty) cy = Math.Max(ty, startDrawRect.Top - 3); else cy = Math.Min(ty, startDrawRect.Bottom + 3);
             }
 
             Point[] pointsToDraw;
 
             if (gantt.ScheduleMode)
             {
-                pointsToDraw = new Point[] { new Point(p1y, p1x), new Point(p1y, m1y), new Point(m1x, m1y), new Point(m1x,m2x),new Point(m2y,m2x),new Point(m2y,m2xs)  };
+                pointsToDraw = new Point[] { new Point(sy, sx), new Point(sy, cx1), new Point(cy, cx1), new Point(cy,cx2),new Point(ty,cx2),new Point(ty,tx)  };
             }
             else
             {
-                pointsToDraw = new Point[] { new Point(p1x, p1y), new Point(m1y, p1y), new Point(m1y, m1x), new Point(m2x,m1x),new Point(m2x,m2y),new Point( m2xs,m2y) };
+                pointsToDraw = new Point[] { new Point(sx, sy), new Point(cx1, sy), new Point(cx1, cy), new Point(cx2,cy),new Point(cx2,ty),new Point( tx,ty) };
             }
 
             // Arrow points forward when the target is entered from before its anchor, backward

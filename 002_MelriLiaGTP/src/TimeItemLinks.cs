@@ -88,10 +88,10 @@ namespace MelriLia.GTP
         protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
         {
             base.PrepareContainerForItemOverride(element, item);
-            ((object)element as TimeItemLinkItem).Init(this, item);
+            (element as TimeItemLinkItem).Init(this, item);
             // Every container added here must be removed in ClearContainerForItemOverride, or the
             // index keeps recycled containers.
-            _internalindexofcontent.Add((object)element as TimeItemLinkItem);
+            _internalindexofcontent.Add(element as TimeItemLinkItem);
         }
         protected override DependencyObject GetContainerForItemOverride()
         {
@@ -99,9 +99,9 @@ namespace MelriLia.GTP
         }
         protected override void ClearContainerForItemOverride(DependencyObject element, object item)
         {
-            ((object)element as TimeItemLinkItem).CleanForFree();
+            (element as TimeItemLinkItem).CleanForFree();
             base.ClearContainerForItemOverride(element, item);
-            _internalindexofcontent.Remove((object)element as TimeItemLinkItem);
+            _internalindexofcontent.Remove(element as TimeItemLinkItem);
         }
         protected override bool IsItemItsOwnContainerOverride(object item)
         {
