@@ -311,7 +311,7 @@ namespace MelriLia.GTP
             // Sweep over start and stop events in time order. The loop ends once every item has
             // started, so items still in progress at the end are never removed, which does no harm
             // because no further start can collide with them.
-            while (true && cStarter < starters.Count - 1)
+            while (cStarter < starters.Count - 1)
             {
                 TimeDistinctItem currentStarter = starters[cStarter + 1];
                 TimeDistinctItem currentStopper = null;
@@ -411,11 +411,11 @@ namespace MelriLia.GTP
         {
             for (int i = 0; i < listOfList.Count; i++)
             {
-                List<TimeDistinctItem> two = listOfList[i];
+                List<TimeDistinctItem> lane = listOfList[i];
                 bool safeToPut = true;
-                for (int j = 0; j < two.Count && safeToPut; j++)
+                for (int j = 0; j < lane.Count && safeToPut; j++)
                 {
-                    if (Conflict(one, two[j]))
+                    if (Conflict(one, lane[j]))
                     {
                         safeToPut = false;
                     }
@@ -423,15 +423,15 @@ namespace MelriLia.GTP
 
                 if (safeToPut)
                 {
-                    two.Add(one);
+                    lane.Add(one);
                     one.DistinctPosition = i + 1;
                     return;
                 }
             }
 
-            List<TimeDistinctItem> nylist = new List<TimeDistinctItem>();
-            listOfList.Add(nylist);
-            nylist.Add(one);
+            List<TimeDistinctItem> newLane = new List<TimeDistinctItem>();
+            listOfList.Add(newLane);
+            newLane.Add(one);
             one.DistinctPosition = listOfList.Count;
 
         }

@@ -25,12 +25,10 @@ namespace MelriLia.GTP
     public void UpdateSize(double[] columnwidths)
     {
       int i = 0;
-      foreach(double cw in columnwidths)
+      foreach(double width in columnwidths)
       {
-        double width = (double)cw;
-        foreach(TreeViewMultiColumnRow tr in _TreeViewMultiColumnRowList)
+        foreach(TreeViewMultiColumnRow tmcr in _TreeViewMultiColumnRowList)
         {
-          TreeViewMultiColumnRow tmcr = tr;
           if (tmcr.ColumnDefinitions.Count > i)
           {
             double levelOffset = 0;
@@ -41,10 +39,8 @@ namespace MelriLia.GTP
         i++;
       }
 
-      foreach (TreeViewMultiColumnRow tr in _TreeViewMultiColumnRowList)
+      foreach (TreeViewMultiColumnRow tmcr in _TreeViewMultiColumnRowList)
       {
-        TreeViewMultiColumnRow tmcr = tr;
-
         var rg = new System.Windows.Media.RectangleGeometry();
         rg.Rect = new System.Windows.Rect(0, 0, Math.Max(1, MaxWidth - tmcr.LevelReduce), tmcr.ActualHeight);
         if (tmcr.Clip is System.Windows.Media.RectangleGeometry)
@@ -89,17 +85,17 @@ namespace MelriLia.GTP
       if (MultiColumnCoordinator != null) MultiColumnCoordinator.UnReg(this);
     }
 
-    private double bg;
+    private double _levelReduce;
 
     public double LevelReduce
     {
       set
       {
-        bg = value;
+        _levelReduce = value;
       }
       get
       {
-        return bg;
+        return _levelReduce;
       }
     }
 
