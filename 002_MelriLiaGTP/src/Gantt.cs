@@ -170,10 +170,10 @@ namespace MelriLia.GTP
                 // row's rectangle unchanged is not detected here.
                 if (_ganttRows.Count > 0) // use this to find out the first grid postion and then track changes on it
                 {
-                    Rect b = _ganttRows[0].CurrentRowPositionInGanttCoords();
-                    if (b != _positionOfFirstGanttRow)
+                    Rect newlocation = _ganttRows[0].CurrentRowPositionInGanttCoords();
+                    if (newlocation != _positionOfFirstGanttRow)
                     {
-                        _positionOfFirstGanttRow = b;
+                        _positionOfFirstGanttRow = newlocation;
                         TimeItemLinks.InvalidateLinks();
                         _foregroundCanvas.InvalidateArrange();
                         _backgroundCanvas.InvalidateArrange();
@@ -809,8 +809,8 @@ namespace MelriLia.GTP
             foreach (TimeItem t in SelectedTimeItems)
             {
                 Point pt = new Point(diff.X,diff.Y);
-                GanttRow rt = t.GanttRow;
-                if (rt != null)
+                GanttRow row = t.GanttRow;
+                if (row != null)
                 {
                     bool stopFollowingOpeations;
                     // check if timeitem changed row, if so and revert, we have to revert the position change 
@@ -819,7 +819,7 @@ namespace MelriLia.GTP
                         pt.X = 0;
                         pt.Y = 0;
                     }
-                    t.ApplyStartAndStopChange(rt, pt);
+                    t.ApplyStartAndStopChange(row, pt);
 
                     if (stopFollowingOpeations)
                         return;
@@ -894,8 +894,8 @@ namespace MelriLia.GTP
             // The hit test returns elements top-most first, so the first GanttRow found is the one
             // visually under the point. Hit testing needs the element to be visible and
             // hit-test-enabled.
-            IEnumerable<UIElement> l = VisualTreeHelper.FindElementsInHostCoordinates(transform.Transform(p), this);
-            foreach (UIElement v in l)
+            IEnumerable<UIElement> targets = VisualTreeHelper.FindElementsInHostCoordinates(transform.Transform(p), this);
+            foreach (UIElement v in targets)
             {
                 if (v is GanttRow) // we find the row using this trick, saves many lines of code
                     return v as GanttRow;
@@ -1196,8 +1196,8 @@ namespace MelriLia.GTP
 
             // The point is taken in TimeItemLinks coordinates. The top-most TimeItem under it is
             // returned, or null if there is none.
-            IEnumerable<UIElement> l = VisualTreeHelper.FindElementsInHostCoordinates(transform.Transform(p), this);
-            foreach (UIElement v in l)
+            IEnumerable<UIElement> targets = VisualTreeHelper.FindElementsInHostCoordinates(transform.Transform(p), this);
+            foreach (UIElement v in targets)
             {
                 if (v is TimeItem) // we find the row using this trick, saves many lines of code
                     return v as TimeItem;
