@@ -545,8 +545,7 @@ namespace MelriLia.GTP
 
 		public virtual double TimeToPixel(DateTime time)
 			{
-			double res = _dateScalerGeneric.TimeToPixel(time);
-			return res;
+			return _dateScalerGeneric.TimeToPixel(time);
 			}
 
 		public virtual DateTime PixelToTime(double pos)
@@ -595,7 +594,7 @@ namespace MelriLia.GTP
 
 		protected virtual void _dateScalerGeneric_OnInvalidate(object sender, EventArgs e)
 			{
-			Invalidate(); ;
+			Invalidate();
 			}
 
 		bool _contentIsInvalidated = true;
@@ -925,73 +924,70 @@ namespace MelriLia.GTP
 				{
 				_dateScalerGeneric.InitValuesForDraw();
 
-				double xScaleMarkersHigh_boxyhigh = _dateScalerGeneric.UpperMarkerY;
-				double yScaleMarkersHigh_boxylow = _dateScalerGeneric.LowerMarkerY;
-				double xScaleMarkersLow_boxyhigh = yScaleMarkersHigh_boxylow;
-				double xScaleMarkersLow_boxylow;
+				double scaleMarkersHigh_boxyhigh = _dateScalerGeneric.UpperMarkerY;
+				double scaleMarkersHigh_boxylow = _dateScalerGeneric.LowerMarkerY;
+				double scaleMarkersLow_boxyhigh = scaleMarkersHigh_boxylow;
+				double scaleMarkersLow_boxylow;
 
 				double top = 0;
 				double bottom;
-				double areapixmin = _dateScalerGeneric.FishEyeLow;
-				double fishyTop = _dateScalerGeneric.FishEyeLow;
-				double fishyBot = _dateScalerGeneric.FishEyeHigh;
-				double nontop = _dateScalerGeneric.FishEyeHigh;
+				double fishEyeLow = _dateScalerGeneric.FishEyeLow;
+				double fishEyeHigh = _dateScalerGeneric.FishEyeHigh;
 
 				// When flipped, the time axis runs down the height and the marker depth across the
 				// width. Otherwise the reverse applies. The lowest marker line sits one pixel
 				// inside the edge.
 				if (_dateScalerGeneric.FlipView)
 					{
-					xScaleMarkersLow_boxylow = Size.Width - 1;
+					scaleMarkersLow_boxylow = Size.Width - 1;
 					bottom = Size.Height;
 					}
 				else
 					{
-					xScaleMarkersLow_boxylow = Size.Height - 1;
+					scaleMarkersLow_boxylow = Size.Height - 1;
 					bottom = Size.Width;
 					}
 
 				if (_dateScalerGeneric.FishEyeEnabled)
 					{
-					Canvas cux = new Canvas();
-					Canvas tux = new Canvas();
-					Canvas bux = new Canvas();
-					_drawingpad.Children.Add(cux);
-					_drawingpad.Children.Add(tux);
-					_drawingpad.Children.Add(bux);
+					Canvas firstCanvas = new Canvas();
+					Canvas fishEyeCanvas = new Canvas();
+					Canvas secondCanvas = new Canvas();
+					_drawingpad.Children.Add(firstCanvas);
+					_drawingpad.Children.Add(fishEyeCanvas);
+					_drawingpad.Children.Add(secondCanvas);
 
-					SetClip(Size, cux, top, areapixmin);
-					SetClip(Size, tux, fishyTop, fishyBot);
-					SetClip(Size, bux, nontop, bottom);
+					SetClip(Size, firstCanvas, top, fishEyeLow);
+					SetClip(Size, fishEyeCanvas, fishEyeLow, fishEyeHigh);
+					SetClip(Size, secondCanvas, fishEyeHigh, bottom);
 
-					DoAllDateScalerDrawing(cux, _dateScalerGeneric.BackgroundResolution, AreaEnum.NormalFirst, top, areapixmin, xScaleMarkersHigh_boxyhigh, yScaleMarkersHigh_boxylow, xScaleMarkersLow_boxyhigh, xScaleMarkersLow_boxylow);
+					DoAllDateScalerDrawing(firstCanvas, _dateScalerGeneric.BackgroundResolution, AreaEnum.NormalFirst, top, fishEyeLow, scaleMarkersHigh_boxyhigh, scaleMarkersHigh_boxylow, scaleMarkersLow_boxyhigh, scaleMarkersLow_boxylow);
 
 					Rectangle r = new Rectangle();
-					tux.Children.Add(r);
+					fishEyeCanvas.Children.Add(r);
 					if (_dateScalerGeneric.FlipView)
 						{
-						r.Height = fishyBot - fishyTop;
+						r.Height = fishEyeHigh - fishEyeLow;
 						r.Width = Size.Width;
-						r.RenderTransform = new TranslateTransform() { X = 0, Y = fishyTop };
+						r.RenderTransform = new TranslateTransform() { X = 0, Y = fishEyeLow };
 						}
 					else
 						{
-						r.Width = fishyBot - fishyTop;
+						r.Width = fishEyeHigh - fishEyeLow;
 						r.Height = Size.Height;
-						r.RenderTransform = new TranslateTransform() { X = fishyTop, Y = 0 };
+						r.RenderTransform = new TranslateTransform() { X = fishEyeLow, Y = 0 };
 						}
 					r.Fill = FishEyeBrush;
 					r.Stroke = r.Fill;
 
-					DoAllDateScalerDrawing(tux, _dateScalerGeneric.FishEyeResolution, AreaEnum.FishEye, fishyTop, fishyBot, xScaleMarkersHigh_boxyhigh, yScaleMarkersHigh_boxylow, xScaleMarkersLow_boxyhigh, xScaleMarkersLow_boxylow);
+					DoAllDateScalerDrawing(fishEyeCanvas, _dateScalerGeneric.FishEyeResolution, AreaEnum.FishEye, fishEyeLow, fishEyeHigh, scaleMarkersHigh_boxyhigh, scaleMarkersHigh_boxylow, scaleMarkersLow_boxyhigh, scaleMarkersLow_boxylow);
 
-					SetClip(Size, bux, nontop, bottom);
-					DoAllDateScalerDrawing(bux, _dateScalerGeneric.BackgroundResolution, AreaEnum.NormalSecond, nontop, bottom, xScaleMarkersHigh_boxyhigh, yScaleMarkersHigh_boxylow, xScaleMarkersLow_boxyhigh, xScaleMarkersLow_boxylow);
+					DoAllDateScalerDrawing(secondCanvas, _dateScalerGeneric.BackgroundResolution, AreaEnum.NormalSecond, fishEyeHigh, bottom, scaleMarkersHigh_boxyhigh, scaleMarkersHigh_boxylow, scaleMarkersLow_boxyhigh, scaleMarkersLow_boxylow);
 
 					}
 				else
 					{
-					DoAllDateScalerDrawing(_drawingpad, _dateScalerGeneric.BackgroundResolution, AreaEnum.NormalFirst, 0, bottom, xScaleMarkersHigh_boxyhigh, yScaleMarkersHigh_boxylow, xScaleMarkersLow_boxyhigh, xScaleMarkersLow_boxylow);
+					DoAllDateScalerDrawing(_drawingpad, _dateScalerGeneric.BackgroundResolution, AreaEnum.NormalFirst, 0, bottom, scaleMarkersHigh_boxyhigh, scaleMarkersHigh_boxylow, scaleMarkersLow_boxyhigh, scaleMarkersLow_boxylow);
 					}
 				}
 			catch
@@ -1014,13 +1010,12 @@ namespace MelriLia.GTP
 					DrawLine_FlipAware(dp, ScaleMarkerBrush, sl.x1, sl.y1, sl.x2, sl.y2);
 				}
 
-			List<DeferedTextOut> useme = new List<DeferedTextOut>();
+			List<DeferedTextOut> hourLabels = new List<DeferedTextOut>();
 
 			int prevHour = -1;
 			DeferedTextOut firstKept = null;
 			DeferedTextOut firstkeptAfter = null;
-			double lheight = xright - 5;
-			double ldiff = 0;
+			double textRight = xright - 5;
 			double textwidthMax = 0;
 
 			for (int i = 0; i < _dateScalerGeneric.DeferedTextOuts.Count; i++)
@@ -1028,8 +1023,6 @@ namespace MelriLia.GTP
 				DeferedTextOut o = _dateScalerGeneric.DeferedTextOuts[i];
 				if (o.area == aArea && !o.longIntervall)
 					{
-					bool doit = true;
-
 					o.text = _dateScalerGeneric.GetMinutesAndSeconds(resolution, o.drawMarker);
 
 					// Remembers the first label past the start of the area, to use when the only
@@ -1043,42 +1036,36 @@ namespace MelriLia.GTP
 					if (firstKept == null)
 						firstKept = o;
 
-					if (doit)
+					if (prevHour != o.drawMarker.Hour)
 						{
-						if (prevHour != o.drawMarker.Hour)
-							{
-							useme.Add(o);
-							}
-						prevHour = o.drawMarker.Hour;
-						FrameworkElement tb = CreateTextBlock(dp, o.text, lheight, o.center - ldiff, false, o);
-						tb.Measure(new Size(double.MaxValue, double.MaxValue));
-						TranslateTransform tf = tb.RenderTransform as TranslateTransform;
-						tf.X = tf.X - tb.DesiredSize.Width;
-						if (tb.DesiredSize.Width > textwidthMax)
-							textwidthMax = tb.DesiredSize.Width;
+						hourLabels.Add(o);
 						}
+					prevHour = o.drawMarker.Hour;
+					FrameworkElement tb = CreateTextBlock(dp, o.text, textRight, o.center, false, o);
+					tb.Measure(new Size(double.MaxValue, double.MaxValue));
+					TranslateTransform tf = tb.RenderTransform as TranslateTransform;
+					tf.X = tf.X - tb.DesiredSize.Width;
+					if (tb.DesiredSize.Width > textwidthMax)
+						textwidthMax = tb.DesiredSize.Width;
 					}
 				}
 
 			// When no hour label was collected, the first label is used. When the single hour
 			// label lies before ystart, the first one inside the area replaces it.
-			if ((useme.Count == 0) && (firstKept != null))
-				useme.Add(firstKept);
+			if ((hourLabels.Count == 0) && (firstKept != null))
+				hourLabels.Add(firstKept);
 
-			if ((useme.Count == 1) && (firstkeptAfter != null) && (useme[0].center < ystart))
+			if ((hourLabels.Count == 1) && (firstkeptAfter != null) && (hourLabels[0].center < ystart))
 				{
-				useme.Clear();
-				useme.Add(firstkeptAfter);
+				hourLabels.Clear();
+				hourLabels.Add(firstkeptAfter);
 				}
 
-			lheight = xright - 5;
 
-			for (int i = 0; i < useme.Count; i++)
+			for (int i = 0; i < hourLabels.Count; i++)
 				{
 
-				DeferedTextOut o = useme[i];
-
-				bool doit = true;
+				DeferedTextOut o = hourLabels[i];
 
 				if (_dateScalerGeneric.UseScheduleTimeLayoutForSmallIntervals24HourNotAmPm)
 					o.text = o.drawMarker.Hour.ToString();
@@ -1086,19 +1073,16 @@ namespace MelriLia.GTP
 					o.text = o.drawMarker.ToString("%h");
 				o.longIntervall = true;
 
-				if (doit)
-					{
-					FrameworkElement tb = CreateTextBlock(dp, o.text, lheight, o.center - ldiff, true, o);
-                    tb.Measure(new Size(double.MaxValue, double.MaxValue));
-                    TranslateTransform tf = tb.RenderTransform as TranslateTransform;
-					tf.X = tf.X - (tb.DesiredSize.Width + textwidthMax);
+				FrameworkElement tb = CreateTextBlock(dp, o.text, textRight, o.center, true, o);
+                tb.Measure(new Size(double.MaxValue, double.MaxValue));
+                TranslateTransform tf = tb.RenderTransform as TranslateTransform;
+				tf.X = tf.X - (tb.DesiredSize.Width + textwidthMax);
 
-					// In 12-hour mode the AM/PM designator is drawn only once, next to the first
-					// hour label.
-					if (!_dateScalerGeneric.UseScheduleTimeLayoutForSmallIntervals24HourNotAmPm)
-						if (i == 0)
-							CreateTextBlock(dp, o.drawMarker.ToString("tt"), lheight, o.center + ldiff, false, o);
-					}
+				// In 12-hour mode the AM/PM designator is drawn only once, next to the first
+				// hour label.
+				if (!_dateScalerGeneric.UseScheduleTimeLayoutForSmallIntervals24HourNotAmPm)
+					if (i == 0)
+						CreateTextBlock(dp, o.drawMarker.ToString("tt"), textRight, o.center, false, o);
 				}
 			}
 
@@ -1200,38 +1184,34 @@ namespace MelriLia.GTP
 					DeferedTextOut o = _dateScalerGeneric.DeferedTextOuts[i];
 					if (o.area == aArea)
 						{
-						bool doit = true;
-						if (doit)
+						FrameworkElement tb = CreateTextBlock(dp, o.text, 0, 0, false, o);
+						tb.Measure(new Size(double.MaxValue, double.MaxValue));
+						// The label is centred on the marker. For example, a 40 pixel wide
+						// label at center 100 spans 80 to 120.
+						double textstartpos = o.center - tb.DesiredSize.Width / 2;
+						double textendpos = o.center + tb.DesiredSize.Width / 2;
+						TranslateTransform tf = tb.RenderTransform as TranslateTransform;
+
+						// When flipped, the label is rotated -90 degrees. Rotating a block
+						// upward lifts it by its width, so it is placed at its end position to
+						// read bottom-to-top centred on the marker.
+						if (_dateScalerGeneric.FlipView)
 							{
-							FrameworkElement tb = CreateTextBlock(dp, o.text, 0, 0, false, o);
-							tb.Measure(new Size(double.MaxValue, double.MaxValue));
-							// The label is centred on the marker. For example, a 40 pixel wide
-							// label at center 100 spans 80 to 120.
-							double textstartpos = o.center - tb.DesiredSize.Width / 2;
-							double textendpos = o.center + tb.DesiredSize.Width / 2;
-							TranslateTransform tf = tb.RenderTransform as TranslateTransform;
-
-							// When flipped, the label is rotated -90 degrees. Rotating a block
-							// upward lifts it by its width, so it is placed at its end position to
-							// read bottom-to-top centred on the marker.
-							if (_dateScalerGeneric.FlipView)
-								{
-								tf.X = o.y + _dateScalerGeneric.PixelsFromLineAboveToScalerText;
-								tf.Y = textendpos;
-								TransformGroup tg = new TransformGroup();
-								tb.RenderTransform = tg;
-								RotateTransform rt1 = new RotateTransform();
-								rt1.Angle = -90;
-								tg.Children.Add(rt1);
-								tg.Children.Add(tf);
-								}
-							else
-								{
-								tf.X = textstartpos;
-								tf.Y = o.y + _dateScalerGeneric.PixelsFromLineAboveToScalerText;
-								}
-
+							tf.X = o.y + _dateScalerGeneric.PixelsFromLineAboveToScalerText;
+							tf.Y = textendpos;
+							TransformGroup tg = new TransformGroup();
+							tb.RenderTransform = tg;
+							RotateTransform rt1 = new RotateTransform();
+							rt1.Angle = -90;
+							tg.Children.Add(rt1);
+							tg.Children.Add(tf);
 							}
+						else
+							{
+							tf.X = textstartpos;
+							tf.Y = o.y + _dateScalerGeneric.PixelsFromLineAboveToScalerText;
+							}
+
 						}
 					}
 
@@ -1265,11 +1245,7 @@ namespace MelriLia.GTP
 					double l = sm.LinePos;
 					if (!((pixmax < l) || (pixmin > l)))
 						{
-						bool doit = true;
-						if (doit)
-							{
-							DrawLine_FlipAware(dp, ScaleMarkerBrush, l, yhigh, l, ylow);
-							}
+						DrawLine_FlipAware(dp, ScaleMarkerBrush, l, yhigh, l, ylow);
 						}
 					}
 				}
