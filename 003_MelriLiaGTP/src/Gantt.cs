@@ -360,8 +360,8 @@ namespace MelriLia.GTP
                     backgroundClip.Rect = new Rect(0.0, 0.0, this.DateScaler.ActualWidth, ActualHeight);
                 }
 
-                Geometry forego = foregroundClip;
-                Geometry backgeo = backgroundClip;
+                Geometry clipFore = foregroundClip;
+                Geometry clipBack = backgroundClip;
 
                 // A host may replace both clip geometries. The assignment below casts them to
                 // RectangleGeometry, so a replacement of any other Geometry type throws
@@ -369,24 +369,24 @@ namespace MelriLia.GTP
                 if (OnExternalGanttClip != null)
                 {
                     ExternalGanttClipArgs args = new ExternalGanttClipArgs();
-                    args.ClipForeCanvas = forego;
-                    args.ClipBackCanvas = backgeo;
+                    args.ClipForeCanvas = clipFore;
+                    args.ClipBackCanvas = clipBack;
                     OnExternalGanttClip(this, args);
-                    forego = args.ClipForeCanvas;
-                    backgeo = args.ClipBackCanvas;
+                    clipFore = args.ClipForeCanvas;
+                    clipBack = args.ClipBackCanvas;
                 }
 
                 // Clip and transform are only replaced when they actually differ, which avoids
                 // needless re-render and layout work on every update. Only the foreground clip is
                 // compared; the background clip is assumed to follow it.
-                if (_foregroundCanvas.Clip != null && forego is RectangleGeometry && _foregroundCanvas.Clip.Rect == ((forego as RectangleGeometry)).Rect)
+                if (_foregroundCanvas.Clip != null && clipFore is RectangleGeometry && _foregroundCanvas.Clip.Rect == (clipFore as RectangleGeometry).Rect)
                 {
                     //  skip
                 }
                 else
                 {
-                    _foregroundCanvas.Clip = (RectangleGeometry)forego;
-                    _backgroundCanvas.Clip = (RectangleGeometry)backgeo;
+                    _foregroundCanvas.Clip = (RectangleGeometry)clipFore;
+                    _backgroundCanvas.Clip = (RectangleGeometry)clipBack;
                 }
 
                 if (_foregroundCanvas.RenderTransform is TranslateTransform && (_foregroundCanvas.RenderTransform as TranslateTransform).X == tl.X && (_foregroundCanvas.RenderTransform as TranslateTransform).Y== tl.Y)
@@ -552,9 +552,9 @@ namespace MelriLia.GTP
 
         protected virtual void InvalidateTimeItems()
         {
-            foreach (var rightView in GanttRows)
+            foreach (var row in GanttRows)
             {
-                rightView.InvalidateTimeItems();
+                row.InvalidateTimeItems();
             }
         }
 
@@ -623,7 +623,7 @@ namespace MelriLia.GTP
                 {
                     if (item != timeItem)
                     {
-                        var isret = _inselchange;
+                        var wasInSelChange = _inselchange;
                         try
                         {
                             _inselchange = true;
@@ -636,7 +636,7 @@ namespace MelriLia.GTP
                         }
                         finally
                         {
-                            _inselchange = isret;
+                            _inselchange = wasInSelChange;
                         }
                     }
                 }
@@ -662,7 +662,7 @@ namespace MelriLia.GTP
             if (timeItem != null && _selectedTimeItems.IndexOf(timeItem) == -1)
             {
                 _selectedTimeItems.Add(timeItem);
-                var isret = _inselchange;
+                var wasInSelChange = _inselchange;
                 try
                 {
                     _inselchange = true;
@@ -670,7 +670,7 @@ namespace MelriLia.GTP
                 }
                 finally
                 {
-                    _inselchange = isret;
+                    _inselchange = wasInSelChange;
                 }
             }
             FocusedTimeItemLink = null;
@@ -829,8 +829,8 @@ namespace MelriLia.GTP
         {
             Point middle = ti.GetMiddlePoint();
             GeneralTransform gtran = ti.TransformToVisual(null);
-            Point topleft = gtran.Transform(middle);
-            var targets = VisualTreeHelper.FindElementsInHostCoordinates(topleft, this);
+            Point middleInHost = gtran.Transform(middle);
+            var targets = VisualTreeHelper.FindElementsInHostCoordinates(middleInHost, this);
             foreach (UIElement t in targets)
             {
                 if (t is GanttRow)
@@ -1019,7 +1019,6 @@ namespace MelriLia.GTP
                     width = DateScaler.ActualWidth - 1.0;
                 if (width <= 0.0)
                     return;
-                var kgen = DateScaler.Datescalergeneration;
                 foreach (GanttRow row in _rowsToSetWidthOn)
                 {
                     // Off-screen rows are skipped yet still removed from the queue, so they are

@@ -23,7 +23,7 @@ namespace MelriLia.GTP
     public class GanttRow : ListBox
     {
         #region GanttRow GanttRowStatus property
-        public static DependencyProperty ShowStatusProperty = DependencyProperty.Register("ShowStatus", typeof(bool), typeof(GanttRow), new PropertyMetadata((bool)(true), ShowStatusPropertyChanged));
+        public static DependencyProperty ShowStatusProperty = DependencyProperty.Register("ShowStatus", typeof(bool), typeof(GanttRow), new PropertyMetadata(true, ShowStatusPropertyChanged));
         private static void ShowStatusPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) { }
         /// <summary>
         ///The change of status is done by LayOutUpdated statements, so the change will not be done innstantaniously, but when LayOutUpdated is fired
@@ -443,7 +443,7 @@ namespace MelriLia.GTP
         {           
             // Without a gantt or a transform the row counts as on screen. Otherwise it is off
             // screen only when its rectangle lies fully outside the gantt's bounds on either axis.
-            RowScreenStatus oldstatus = RowScreenStatus.onscreen;
+            RowScreenStatus status = RowScreenStatus.onscreen;
             Gantt gantt = OwningGanttRef;
             if (gantt != null)
             {
@@ -453,12 +453,12 @@ namespace MelriLia.GTP
                     Point p1 = gt.Transform(new Point(0, 0));
                     Point p2 = gt.Transform(new Point(this.ActualWidth, this.ActualHeight)); 
                     if (p1.X > gantt.ActualWidth || p1.Y > gantt.ActualHeight)
-                        oldstatus = RowScreenStatus.belowortheright;
+                        status = RowScreenStatus.belowortheright;
                     else if (p2.X < 0 || p2.Y < 0)
-                        oldstatus = RowScreenStatus.aboveortotheleft;
+                        status = RowScreenStatus.aboveortotheleft;
                 }
             }
-            return oldstatus;
+            return status;
         }
 
         private GeneralTransform GetTransformToGantt()
@@ -670,10 +670,9 @@ namespace MelriLia.GTP
                 if (timeItem.AllowMove)
                     MoveState = MoveState.move;
 
-                Point p = positionInTimeItem;
-                if (timeItem.PointInResizeWArea(p))
+                if (timeItem.PointInResizeWArea(positionInTimeItem))
                     MoveState = MoveState.resizew;
-                else if (timeItem.PointInResizeEArea(p))
+                else if (timeItem.PointInResizeEArea(positionInTimeItem))
                     MoveState = MoveState.resizee;
             }
 
@@ -848,9 +847,9 @@ namespace MelriLia.GTP
         /// <returns></returns>
         public virtual GanttRowItem GetGanttRowItemFromObject(Object o)
         {
-            foreach (GanttRowItem gct in _internalindexofcontent)
+            foreach (GanttRowItem gri in _internalindexofcontent)
             {
-                if (gct.Item == o) return gct;
+                if (gri.Item == o) return gri;
             }
             return null;
         }
@@ -893,8 +892,8 @@ namespace MelriLia.GTP
         public virtual void MoveToMoveCanvas(GanttRowItem GanttRowItem)
         {
             Panel currentpanel;
-            FrameworkElement movableo;
-            GanttRowItem.TimeItem.GetMovableAndParent(out movableo, out currentpanel);
+            FrameworkElement movable;
+            GanttRowItem.TimeItem.GetMovableAndParent(out movable, out currentpanel);
             // The item is moved only when it is not on the move canvas yet. The canvas is added to
             // the super parent on first use and lifted to z-index 1000 so that clipping and
             // siblings do not hide the dragged item.
@@ -936,8 +935,8 @@ namespace MelriLia.GTP
         public virtual void MoveBackToNormalParent(GanttRowItem GanttRowItem_SL)
         {
             Panel currentpanel;
-            FrameworkElement movableo;
-            GanttRowItem_SL.TimeItem.GetMovableAndParent(out movableo, out currentpanel);
+            FrameworkElement movable;
+            GanttRowItem_SL.TimeItem.GetMovableAndParent(out movable, out currentpanel);
             if (currentpanel == _unclipedcanvasformove)
             {
                 GanttRowItem_SL.TimeItem.SetToNormalCanvas(_unclipedcanvasformove);
@@ -1032,17 +1031,17 @@ namespace MelriLia.GTP
             subColumnsFromCollisionDetect = columndistinctions;
             if (IncreaseRowHeightOnCollision)
             {
-                double ol;
+                double minheight;
                 if (EffectiveDateScaler.ScheduleMode)
-                    ol = this.MinWidth;
+                    minheight = this.MinWidth;
                 else
-                    ol = this.MinHeight;
+                    minheight = this.MinHeight;
                 // equals 0 or "minumum" someone entered needed for the indirect requirement on collisionsdetect to be done on every arrangeoverride
                 double newheight = IncreaseRow_StartHeight + CollisionTimeItemOffset * Math.Max(0, SubColumnsFromCollisionDetect - 1);
 
                 // Listeners may change the new size. It is written to MinWidth in schedule mode
                 // and to MinHeight otherwise, and only when it differs.
-                if (ol != newheight)
+                if (minheight != newheight)
                 {
                     // handle the potential change, which may be changed in caller
                     if (OnGanttRowMinHeightChange != null)
@@ -1054,7 +1053,7 @@ namespace MelriLia.GTP
                         OnGanttRowMinHeightChange(this, args);
                         newheight = args.NewHeight;
                     }
-                    if (newheight != ol)
+                    if (newheight != minheight)
                     {
                         if (EffectiveDateScaler.ScheduleMode)
                             this.MinWidth = newheight;
@@ -1072,7 +1071,7 @@ namespace MelriLia.GTP
             get { return _IncreaseRowHeightOnCollision; }
             set { _IncreaseRowHeightOnCollision = value; }
         }
-        public static DependencyProperty IncreaseRow_StartHeightProperty = DependencyProperty.Register("IncreaseRow_StartHeight", typeof(double), typeof(GanttRow), new PropertyMetadata((double)20, IncreaseRow_StartHeightChanged));
+        public static DependencyProperty IncreaseRow_StartHeightProperty = DependencyProperty.Register("IncreaseRow_StartHeight", typeof(double), typeof(GanttRow), new PropertyMetadata(20d, IncreaseRow_StartHeightChanged));
         private static void IncreaseRow_StartHeightChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) { }
         public double IncreaseRow_StartHeight
         {
@@ -1083,7 +1082,7 @@ namespace MelriLia.GTP
 
 
 
-        public static DependencyProperty CollisionTimeItemOffsetProperty = DependencyProperty.Register("CollisionTimeItemOffset", typeof(double), typeof(GanttRow), new PropertyMetadata((double)5, CollisionTimeItemOffsetChanged));
+        public static DependencyProperty CollisionTimeItemOffsetProperty = DependencyProperty.Register("CollisionTimeItemOffset", typeof(double), typeof(GanttRow), new PropertyMetadata(5d, CollisionTimeItemOffsetChanged));
         private static void CollisionTimeItemOffsetChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) { }
         public double CollisionTimeItemOffset
         {
@@ -1110,12 +1109,12 @@ namespace MelriLia.GTP
                 tdt = new MelriLia.GTP.TimeDistinctThread();
                 tdt.CollectConflictNotes = CollisionDetect_UseConflictAreas;
                 tdt.OnCollisionDetectDone += this.CollisionDetectCallback;
-                foreach (GanttRowItem ctc in _internalindexofcontent)
+                foreach (GanttRowItem gri in _internalindexofcontent)
                 {
-                    if (ctc.TimeItem != null)
+                    if (gri.TimeItem != null)
                     {
                         TimeDistinctItem t = new TimeDistinctItem();
-                        TimeItem ti = ctc.TimeItem;
+                        TimeItem ti = gri.TimeItem;
                         t.Start = ti.Start;
                         t.Stop = ti.Stop;
                         // Items with a fixed width are treated as zero-length so they do not
@@ -1156,9 +1155,9 @@ namespace MelriLia.GTP
                 }
                 else
                 {
-                    foreach (GanttRowItem gct in _internalindexofcontent)
+                    foreach (GanttRowItem gri in _internalindexofcontent)
                     {
-                        ResetTimeItem(gct.TimeItem);
+                        ResetTimeItem(gri.TimeItem);
                     }
                 }
             }

@@ -30,9 +30,6 @@ namespace MelriLia.GTP
             _target = target;
             _reference = surrounding;
 
-            _target = target;
-            _reference = surrounding;
-
             // Keep track of the pointer moved, pressed and released events
             // so that these can be routed to the gesture recognizer.
             _target.PointerMoved += OnPointerMoved;
