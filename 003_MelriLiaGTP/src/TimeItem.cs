@@ -86,7 +86,7 @@ namespace MelriLia.GTP
         {
             get
             {
-                return (Object)GetValue(IdentityProperty);
+                return GetValue(IdentityProperty);
             }
             set
             {
@@ -149,7 +149,7 @@ namespace MelriLia.GTP
         private static void SubColumnChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
           
-            ((d as TimeItem)).EnsureGanttRowItemConnection();
+            (d as TimeItem).EnsureGanttRowItemConnection();
          
             (d as TimeItem).NeedPositionUpdate(false);
           
@@ -470,42 +470,42 @@ namespace MelriLia.GTP
                     return;
                 }
 
-                double designatenw;
-                double designatenh;
+                double elementWidth;
+                double elementHeight;
                 
                 if (!ds.ScheduleMode)
                 {
-                    designatenw = timelength;
-                    designatenh = this.Height;
+                    elementWidth = timelength;
+                    elementHeight = this.Height;
                 }
                 else
                 {
-                    designatenh = timelength;
-                    designatenw = this.Width;
+                    elementHeight = timelength;
+                    elementWidth = this.Width;
                 }
 
                 // The item host also carries the content presenter's margins, so the host size is
                 // the bar size plus the margins on both sides.
-                double designatedw = designatenw + _cp.Margin.Left + _cp.Margin.Right;
-                double designatedh = designatenh + _cp.Margin.Top + _cp.Margin.Bottom;
+                double presenterWidth = elementWidth + _cp.Margin.Left + _cp.Margin.Right;
+                double presenterHeight = elementHeight + _cp.Margin.Top + _cp.Margin.Bottom;
                 // A bar outside the visible range, or on a row that was not on screen in the last
                 // arrange, is shrunk to zero so it takes no layout room.
                 bool onScreen = ShouldOrWillBeOnScreen(ds, startpos, stoppos) && this.GanttRow.RowvisibleOnLastArrange == RowScreenStatus.onscreen ;
                 if (!onScreen)
                 {
-                    designatedw = 0;
-                    designatedh = 0;
+                    presenterWidth = 0;
+                    presenterHeight = 0;
                 }
                 bool mustupdatetimeitemsize = false;
                 // A size change within a thousandth is ignored, and a real change is applied only
                 // if it exceeds half a pixel or the host size is still unset (NaN). This keeps
                 // sub-pixel rounding from causing endless resize passes.
-                if (NotEq(designatedw, _li.Width) || NotEq(designatedh, _li.Height))
+                if (NotEq(presenterWidth, _li.Width) || NotEq(presenterHeight, _li.Height))
                 {
-                    if (double.IsNaN(_li.Width) || double.IsNaN(_li.Height) || Math.Abs(designatedw-_li.Width) > .5 || Math.Abs(designatedh - _li.Height) > .5)
+                    if (double.IsNaN(_li.Width) || double.IsNaN(_li.Height) || Math.Abs(presenterWidth-_li.Width) > .5 || Math.Abs(presenterHeight - _li.Height) > .5)
                     {
                         mustupdatetimeitemsize = true;
-                        UpdateTISize(designatenw, designatenh,designatedw, designatedh);
+                        UpdateTISize(elementWidth, elementHeight,presenterWidth, presenterHeight);
                        
                     }
                 }
@@ -570,34 +570,34 @@ namespace MelriLia.GTP
                   
             if (UserDrawn)
             {
-                bool doit1 = false;
-                bool doit2 = false;
+                bool widthSet = false;
+                bool heightSet = false;
                 if (!double.IsInfinity(w) &&  NotRidicolous(w) )
                 {
-                    doit1 = true;
+                    widthSet = true;
                     this.Width = w;
                 }
                 if (!double.IsInfinity(h) && NotRidicolous(h) )
                 {
-                    doit2 = true;
+                    heightSet = true;
                     this.Height = h;
                 }
 
                 // The user draw callback runs only when both sides got a usable size.
-                if (doit1 && doit2)
+                if (widthSet && heightSet)
                     _li.GanttRow.UserDrawTimeItem(this);
             }
             else
             {
                 // When a sized element is named, it takes the bar size and the host keeps its own
                 // layout; otherwise the bar itself is sized.
-                FrameworkElement ffe=EnsureTimeItemSizedFE();
-                if (ffe != null)
+                FrameworkElement sizedElement=EnsureTimeItemSizedFE();
+                if (sizedElement != null)
                 {
                     if (!double.IsInfinity(w))
-                        ffe.Width = w;
+                        sizedElement.Width = w;
                     if (!double.IsInfinity(h))
-                        ffe.Height = h;
+                        sizedElement.Height = h;
 
                 }
                 else
@@ -910,9 +910,9 @@ namespace MelriLia.GTP
             _li = null;
             _iscleanedforfree = true;
             ContentPresenter cp = this.ContentPresenter;
-            Panel careerpanel = VisualTreeHelper.GetParent(cp) as Panel;
-            if (careerpanel != null)
-                careerpanel.Children.Remove(cp);
+            Panel parentPanel = VisualTreeHelper.GetParent(cp) as Panel;
+            if (parentPanel != null)
+                parentPanel.Children.Remove(cp);
             _timeItemSizedFrameworkElement = null;
             // Clearing the DataContext releases the bindings to the data item.
             this.DataContext = null;
@@ -1178,12 +1178,11 @@ namespace MelriLia.GTP
                 Panel moveparent;
                 GetMovableAndParent(out moveable, out moveparent);
 
-                var p = moveparent;
-                p.Children.Remove(moveable);
+                moveparent.Children.Remove(moveable);
                 // The panel the bar was taken from is kept so SetToNormalCanvas can put it back.
-                NormalParent = p;
+                NormalParent = moveparent;
 
-                (unclipedcanvasformove as Panel).Children.Add(moveable);
+                unclipedcanvasformove.Children.Add(moveable);
                 // In the move canvas the moved element carries the transform, so the bar stays at
                 // the same place on screen.
                 moveable.RenderTransform = _translateTransform;
@@ -1230,16 +1229,16 @@ namespace MelriLia.GTP
 
                     // The DataContext is kept aside and cleared during the move, then set again
                     // once the element is back in its normal panel.
-                    object i = this.DataContext;
+                    object dc = this.DataContext;
                     this.DataContext = null;
-                    (unclipedcanvasformove as Panel).Children.Remove(moveable);
+                    unclipedcanvasformove.Children.Remove(moveable);
 
                     NormalParent.Children.Add(moveable);
                     // Back in the normal panel the transform is taken off the moved element, so
                     // position comes from the host transform again.
                     moveable.RenderTransform = null;
 
-                    this.GanttRowItem.TimeItem.DataContext = i;
+                    this.GanttRowItem.TimeItem.DataContext = dc;
                 
             }
             finally
@@ -1332,17 +1331,14 @@ namespace MelriLia.GTP
         /// </summary>
         public virtual void NotifyLinks()
         {
-            TimeItemLinkItem tilb;
-            foreach (var b in this._linksTo)
+            foreach (TimeItemLinkItem tili in this._linksTo)
             {
-                tilb = b;
-                tilb.TimeItemMoved_Invalidate();
+                tili.TimeItemMoved_Invalidate();
                 
             }
-            foreach (var b in this._linksFrom)
+            foreach (TimeItemLinkItem tili in this._linksFrom)
             {
-                tilb = b;
-                tilb.TimeItemMoved_Invalidate();
+                tili.TimeItemMoved_Invalidate();
             }
         }
 
@@ -1351,18 +1347,15 @@ namespace MelriLia.GTP
         /// </summary>
         internal virtual void NotifyDeferedLinkUpdates()
         {
-            TimeItemLinkItem tilb;
-            foreach (var b in this._linksTo)
+            foreach (TimeItemLinkItem tili in this._linksTo)
             {
-                tilb = b;
-                if (tilb.IsInvalid)
-                    tilb.InvalidateArrange();
+                if (tili.IsInvalid)
+                    tili.InvalidateArrange();
             }
-            foreach (var b in this._linksFrom)
+            foreach (TimeItemLinkItem tili in this._linksFrom)
             {
-                tilb = b;
-                if (tilb.IsInvalid)
-                    tilb.InvalidateArrange();
+                if (tili.IsInvalid)
+                    tili.InvalidateArrange();
             }
 
         }

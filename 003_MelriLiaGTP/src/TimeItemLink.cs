@@ -190,9 +190,9 @@ namespace MelriLia.GTP
 
                             var clip = new RectangleGeometry();
 
-                            var translaterowhindpoint = this.TimeItemLinks.OwningGanttRef.DateScaler.TransformToVisual(_til.DrawCanvas).Transform(new Point());
+                            var dsCorner = this.TimeItemLinks.OwningGanttRef.DateScaler.TransformToVisual(_til.DrawCanvas).Transform(new Point());
 
-                            clip.Rect = new Rect(translaterowhindpoint.X+this.TimeItemLinks.OwningGanttRef.DateScaler.ActualWidth, rowpoint.Y , gantt.ActualWidth , startti.GanttRow.ActualHeight);
+                            clip.Rect = new Rect(dsCorner.X+this.TimeItemLinks.OwningGanttRef.DateScaler.ActualWidth, rowpoint.Y , gantt.ActualWidth , startti.GanttRow.ActualHeight);
                             _til.DrawCanvas.Clip = clip;
                         }
                         else
@@ -202,9 +202,9 @@ namespace MelriLia.GTP
 
                             var clip = new RectangleGeometry();
 
-                            var translaterowhindpoint = this.TimeItemLinks.OwningGanttRef.DateScaler.TransformToVisual(_til.DrawCanvas).Transform(new Point());
+                            var dsCorner = this.TimeItemLinks.OwningGanttRef.DateScaler.TransformToVisual(_til.DrawCanvas).Transform(new Point());
 
-                            clip.Rect = new Rect(  rowpoint.X , translaterowhindpoint.Y+this.TimeItemLinks.OwningGanttRef.DateScaler.ActualHeight ,  startti.GanttRow.ActualWidth , gantt.ActualHeight);
+                            clip.Rect = new Rect(  rowpoint.X , dsCorner.Y+this.TimeItemLinks.OwningGanttRef.DateScaler.ActualHeight ,  startti.GanttRow.ActualWidth , gantt.ActualHeight);
                             _til.DrawCanvas.Clip = clip;
                         }
 
@@ -665,7 +665,7 @@ namespace MelriLia.GTP
         public static DependencyProperty StartIdentityProperty = DependencyProperty.Register("StartIdentity", typeof(object), typeof(TimeItemLink), new PropertyMetadata(null, StartIdentityChanged));
         public static DependencyProperty StopIdentityProperty = DependencyProperty.Register("StopIdentity", typeof(object), typeof(TimeItemLink), new PropertyMetadata(null, StopIdentityChanged));
 
-        public static readonly DependencyProperty TimeItemLinkStyleProperty = DependencyProperty.Register("TimeItemLinkStyle", typeof(TimeItemLinkStyle), typeof(TimeItemLink), new PropertyMetadata((TimeItemLinkStyle)TimeItemLinkStyle.StartToStart));
+        public static readonly DependencyProperty TimeItemLinkStyleProperty = DependencyProperty.Register("TimeItemLinkStyle", typeof(TimeItemLinkStyle), typeof(TimeItemLink), new PropertyMetadata(TimeItemLinkStyle.StartToStart));
 
         internal bool _iscleanedforfree = false;
 
