@@ -36,27 +36,23 @@ namespace MelriLia.GTP
       public void UpdateSize(double[] columnwidths) 
       {
          int j = 0;
-         foreach (double w in columnwidths)
+         foreach (double width in columnwidths)
          {
-            double width = (double)w;
-            foreach (TreeViewMultiColumnRow row in _TreeViewMultiColumnRowList)
+            foreach (TreeViewMultiColumnRow currow in _TreeViewMultiColumnRowList)
             {
-               TreeViewMultiColumnRow currow = row;
                if (currow.ColumnDefinitions.Count > j)
                {
-                  double Reduce = 0;
+                  double levelOffset = 0;
                   if (j==0)
-                     Reduce = currow.LevelReduce;
+                     levelOffset = currow.LevelReduce;
                   // Widths are kept at least 1 even when the reduce is larger than the width.
-                  currow.ColumnDefinitions[j].Width = new GridLength(Math.Max(1,width - Reduce));
+                  currow.ColumnDefinitions[j].Width = new GridLength(Math.Max(1,width - levelOffset));
                }
             }
             j++;
          }
-         foreach (TreeViewMultiColumnRow row in _TreeViewMultiColumnRowList)
+         foreach (TreeViewMultiColumnRow currow in _TreeViewMultiColumnRowList)
          {
-            TreeViewMultiColumnRow currow = row;
-
             RectangleGeometry recGeo = new RectangleGeometry() { Rect = new Windows.Foundation.Rect(0, 0, Math.Max(1, MaxWidth - currow.LevelReduce), currow.ActualHeight) };
             if (currow.Clip != null)
             {
@@ -74,8 +70,8 @@ namespace MelriLia.GTP
             // reduce 40 give 458.
             double dblWidth = Math.Max(1,MaxWidth - currow.LevelReduce - 2);
             // Width is only set when it changes, to avoid extra layout passes.
-            if (row.Width != dblWidth)
-               row.Width = dblWidth;
+            if (currow.Width != dblWidth)
+               currow.Width = dblWidth;
          }
       }
 

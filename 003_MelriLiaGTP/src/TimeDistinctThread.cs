@@ -313,25 +313,25 @@ namespace MelriLia.GTP
 
             for (int i = 0; i < listOfList.Count; i++)
             {
-                List<TimeDistinctItem> list = listOfList[i];
-                bool nongroupinfacion = true;
-                for (int j = 0; (j < list.Count) && (nongroupinfacion); j++)
+                List<TimeDistinctItem> lane = listOfList[i];
+                bool safeToPut = true;
+                for (int j = 0; (j < lane.Count) && (safeToPut); j++)
                 {
-                    if (Conflict(one, list[j]))
+                    if (Conflict(one, lane[j]))
                     {
-                        nongroupinfacion = false;
+                        safeToPut = false;
                     }
                 }
-                if (nongroupinfacion)
+                if (safeToPut)
                 {
-                    list.Add(one);
+                    lane.Add(one);
                     one.DistinctPosition = i + 1;
                     return;
                 }
             }
-            List<TimeDistinctItem> newpos = new List<TimeDistinctItem>();
-            listOfList.Add(newpos);
-            newpos.Add(one);
+            List<TimeDistinctItem> newLane = new List<TimeDistinctItem>();
+            listOfList.Add(newLane);
+            newLane.Add(one);
             one.DistinctPosition = listOfList.Count;
 
 

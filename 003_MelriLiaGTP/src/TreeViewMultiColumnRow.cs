@@ -28,14 +28,14 @@ namespace MelriLia.GTP
             this.MultiColumnCoordinator.UnReg(this);
       }
 
-      private double bd;
+      private double _levelReduce;
       /// <summary>
       /// Amount the first column and total width are reduced by, such as for tree indent.
       /// </summary>
       public double LevelReduce
       {
-         get { return bd; }
-         set { bd = value; }
+         get { return _levelReduce; }
+         set { _levelReduce = value; }
       }
 
       public MultiColumnCoordinator MultiColumnCoordinator
