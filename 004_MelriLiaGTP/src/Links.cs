@@ -201,10 +201,10 @@ namespace MelriLia.GTP
 
                         Rect startrect = startti.GetRect(startpoint);
 
-                        Point stoppoiunt = stopti.TransformToVisual(_til.DrawCanvas).Transform(new Point(0, 0));
-                        AdjustPointForTimeItem(stopti, ref stoppoiunt);
+                        Point stoppoint = stopti.TransformToVisual(_til.DrawCanvas).Transform(new Point(0, 0));
+                        AdjustPointForTimeItem(stopti, ref stoppoint);
 
-                        Rect stoprect = stopti.GetRect(stoppoiunt);
+                        Rect stoprect = stopti.GetRect(stoppoint);
 
                         //setup clip for canvas inorder to not draw outside groupPresenter area
                         if (gantt.ScheduleMode)
@@ -212,9 +212,9 @@ namespace MelriLia.GTP
                             Point spoint = startti.GanttRow.TransformToVisual(_til.DrawCanvas).Transform(new Point(0, 0));
                             RectangleGeometry r = new RectangleGeometry();
 
-                            Point hpoint = TimeItemLinks.OwningGanttRef.DateScaler.TransformToVisual(_til.DrawCanvas).Transform(new Point(0, 0));
+                            Point dsCorner = TimeItemLinks.OwningGanttRef.DateScaler.TransformToVisual(_til.DrawCanvas).Transform(new Point(0, 0));
 
-                            r.Rect = new Rect(hpoint.X + TimeItemLinks.OwningGanttRef.DateScaler.ActualWidth, spoint.Y, gantt.ActualWidth, startti.GanttRow.ActualHeight);
+                            r.Rect = new Rect(dsCorner.X + TimeItemLinks.OwningGanttRef.DateScaler.ActualWidth, spoint.Y, gantt.ActualWidth, startti.GanttRow.ActualHeight);
                             _til.DrawCanvas.Clip = r;
                         }
                         else
@@ -222,8 +222,8 @@ namespace MelriLia.GTP
                             Point spoint = startti.GanttRow.TransformToVisual(_til.DrawCanvas).Transform(new Point(0, 0));
                             RectangleGeometry r = new RectangleGeometry();
 
-                            Point hpoint = TimeItemLinks.OwningGanttRef.DateScaler.TransformToVisual(_til.DrawCanvas).Transform(new Point(0, 0));
-                            r.Rect = new Rect(spoint.X, hpoint.Y + TimeItemLinks.OwningGanttRef.DateScaler.ActualHeight, startti.GanttRow.ActualWidth, gantt.ActualHeight);
+                            Point dsCorner = TimeItemLinks.OwningGanttRef.DateScaler.TransformToVisual(_til.DrawCanvas).Transform(new Point(0, 0));
+                            r.Rect = new Rect(spoint.X, dsCorner.Y + TimeItemLinks.OwningGanttRef.DateScaler.ActualHeight, startti.GanttRow.ActualWidth, gantt.ActualHeight);
                             _til.DrawCanvas.Clip = r;
                         }
 
@@ -420,134 +420,134 @@ namespace MelriLia.GTP
                 tp = new Point(tp.Y, tp.X);
                 startDrawRect = new Rect(startDrawRect.Y, startDrawRect.X, startDrawRect.Height, startDrawRect.Width);
             }
-            Double spy = sp.Y;
-            Double tpy;
-            Double tpytop = tp.Y;
-            Double stepfromx = sp.X;
-            Double stepfromxoneway, stepfromxotherway;
-            Double tpx = tp.X;
+            Double sy = sp.Y;
+            Double cy;
+            Double ty = tp.Y;
+            Double sx = sp.X;
+            Double cx1, cx2;
+            Double tx = tp.X;
 
-            Boolean slr;
-            Boolean tpr;
+            Boolean leftarrow;
+            Boolean rightarrow;
 
-            Boolean spyequaltpy = spy == tpytop;
+            Boolean horizontal = sy == ty;
 
             if(tilTimeItemLinkStyle == TimeItemLinkStyle.StartToStart || tilTimeItemLinkStyle== TimeItemLinkStyle.StartToStop)
             {
                 // Start-anchored links leave the bar leftwards by 15 pixels, stop-anchored ones
                 // rightwards.
-                stepfromxoneway = stepfromx - 15;
-                slr = true;
+                cx1 = sx - 15;
+                leftarrow = true;
             }
             else
             {
-                stepfromxoneway = stepfromx + 15;
-                slr = false;
+                cx1 = sx + 15;
+                leftarrow = false;
             }
             // Links ending at a start anchor approach from 15 pixels left of the target, links
             // ending at a stop anchor from 15 pixels right.
             if(tilTimeItemLinkStyle == TimeItemLinkStyle.StartToStart || tilTimeItemLinkStyle == TimeItemLinkStyle.StopToStart)
             {
-                stepfromxotherway = tpx - 15;
-                tpr = true;
+                cx2 = tx - 15;
+                rightarrow = true;
             }
             else
             {
-                stepfromxotherway = tpx + 15;
-                tpr = false;
+                cx2 = tx + 15;
+                rightarrow = false;
             }
-            Boolean ok = true;
+            Boolean usecx1 = true;
             // The first elbow would already lie past the second (e.g. start at 100 stepping left
             // to 85 while the target steps out to 90), so the path would double back; collapse
             // both elbows onto the target elbow instead. When both ends share a row the elbows are
             // kept so the detour below/above the start bar still works.
-            if(stepfromx < stepfromxoneway && stepfromxoneway < stepfromxotherway)
+            if(sx < cx1 && cx1 < cx2)
             {
-                ok = false;
+                usecx1 = false;
             }
-            else if(stepfromx > stepfromxoneway && stepfromxoneway > stepfromxotherway)           
+            else if(sx > cx1 && cx1 > cx2)           
             {
-                ok = false;
+                usecx1 = false;
             }
-            if(ok==false)
+            if(usecx1==false)
             {
-                if (spyequaltpy == false)
-                    stepfromxoneway = stepfromxotherway;
+                if (horizontal == false)
+                    cx1 = cx2;
             }
-            if(ok)
+            if(usecx1)
             {
                 // Same check for the second elbow: if stepping out from the target would carry it
                 // beyond the target itself, reuse the first elbow so the final segment runs
                 // straight in.
-                if(stepfromxoneway < stepfromxotherway && stepfromxotherway < tpx)
+                if(cx1 < cx2 && cx2 < tx)
                 {
-                    ok = false;
+                    usecx1 = false;
                 }
-                else if(stepfromxoneway > stepfromxotherway && stepfromxotherway > tpx)
+                else if(cx1 > cx2 && cx2 > tx)
                 {
-                    ok = false;
+                    usecx1 = false;
                 }
-                if(ok==false)
+                if(usecx1==false)
                 {
-                    if (spyequaltpy == false)
-                        stepfromxotherway = stepfromxoneway;
+                    if (horizontal == false)
+                        cx2 = cx1;
                 }
             }
 
             // On the same row, a straight line is only possible when the start leaves rightwards
             // and the target is entered from the left further right (or the mirror case);
             // otherwise the path detours 3 pixels under the start bar so it does not cross it.
-            if(spyequaltpy)
+            if(horizontal)
             {
-                if ((stepfromx < tpx) && slr == false && tpr == true)
-                    tpy = spy;
-                else if (stepfromx > tpx && slr == true && tpr == false)
-                    tpy = spy;
+                if ((sx < tx) && leftarrow == false && rightarrow == true)
+                    cy = sy;
+                else if (sx > tx && leftarrow == true && rightarrow == false)
+                    cy = sy;
                 else
-                    tpy = startDrawRect.Bottom + 3;
+                    cy = startDrawRect.Bottom + 3;
             }
             else
             {
                 // Different rows: the middle run sits at the target row but is pulled no further
                 // than 3 pixels beyond the start bar's edge, so it never cuts through the start
                 // item.
-                if (spy > tpytop)
-                    tpy = Math.Max(tpytop, startDrawRect.Top - 3);
+                if (sy > ty)
+                    cy = Math.Max(ty, startDrawRect.Top - 3);
                 else
-                    tpy = Math.Min(tpytop, startDrawRect.Bottom + 3);
+                    cy = Math.Min(ty, startDrawRect.Bottom + 3);
             }
       
             // The six points are start, first elbow, turn to the middle run, second elbow, turn to
             // target row, and the target; DrawLine and custom drawing both rely on this order and
             // count.
-            Point[] t;
+            Point[] points;
             if(gantt.ScheduleMode)
             {
-                t = new Point[]{
-                            new Point(spy,stepfromx),
-                            new Point(spy,stepfromxoneway),
-                            new Point(tpy,stepfromxoneway),
-                            new Point(tpy,stepfromxotherway),
-                            new Point(tpytop,stepfromxotherway),
-                            new Point(tpytop,tpx)
+                points = new Point[]{
+                            new Point(sy,sx),
+                            new Point(sy,cx1),
+                            new Point(cy,cx1),
+                            new Point(cy,cx2),
+                            new Point(ty,cx2),
+                            new Point(ty,tx)
                     };
             }
             else
             {
-                t = new Point[]{
-                            new Point(stepfromx,spy),
-                            new Point(stepfromxoneway,spy),
-                            new Point(stepfromxoneway,tpy),
-                            new Point(stepfromxotherway,tpy),
-                            new Point(stepfromxotherway,tpytop),
-                            new Point(tpx,tpytop)
+                points = new Point[]{
+                            new Point(sx,sy),
+                            new Point(cx1,sy),
+                            new Point(cx1,cy),
+                            new Point(cx2,cy),
+                            new Point(cx2,ty),
+                            new Point(tx,ty)
                     };
             }
 
             // Arrow points right (+1) when the target is entered from its left edge, left (-1)
             // when entered from its right edge.
             Int32 arrowDir = 1;
-            if (tpr == false)
+            if (rightarrow == false)
                 arrowDir = -1;
 
             Boolean continueStandardDraw = true;
@@ -556,24 +556,24 @@ namespace MelriLia.GTP
             // standard drawing, the returned array must still hold at least six points.
             if (existingtil != null && existingtil.UserDraw)
             {
-                existingtil.HandleUserDraw(ref t, ref continueStandardDraw,arrowDir);
+                existingtil.HandleUserDraw(ref points, ref continueStandardDraw,arrowDir);
             }
 
             if (continueStandardDraw)
             {
-                DrawLine(canvas, t[0], t[1], selected, true, false, existingtil);
-                DrawLine(canvas, t[1], t[2], selected, false, false, existingtil);
-                DrawLine(canvas, t[2], t[3], selected, false, false, existingtil);
-                DrawLine(canvas, t[3], t[4], selected, false, false, existingtil);
-                DrawLine(canvas, t[4], t[5], selected, false, true, existingtil);
+                DrawLine(canvas, points[0], points[1], selected, true, false, existingtil);
+                DrawLine(canvas, points[1], points[2], selected, false, false, existingtil);
+                DrawLine(canvas, points[2], points[3], selected, false, false, existingtil);
+                DrawLine(canvas, points[3], points[4], selected, false, false, existingtil);
+                DrawLine(canvas, points[4], points[5], selected, false, true, existingtil);
 
                 if (gantt.ScheduleMode)
                 {
-                    DrawArrow(canvas, arrowDir, false, t[5], selected, existingtil);
+                    DrawArrow(canvas, arrowDir, false, points[5], selected, existingtil);
                 }
                 else
                 {
-                    DrawArrow(canvas, arrowDir, true, t[5], selected, existingtil);
+                    DrawArrow(canvas, arrowDir, true, points[5], selected, existingtil);
                 }
             }
         }
@@ -908,14 +908,14 @@ namespace MelriLia.GTP
         {
             if (OnUserDraw != null)
             {
-                LinkUserDrawEventArgs ncea = new LinkUserDrawEventArgs();
-                ncea.TimeItemLink = this;
-                ncea.Points = points;
-                ncea.ArrowDir = arrowDir;
+                LinkUserDrawEventArgs args = new LinkUserDrawEventArgs();
+                args.TimeItemLink = this;
+                args.Points = points;
+                args.ArrowDir = arrowDir;
                     
-                OnUserDraw(this, ncea);
-                continueStandardDraw = ncea.ContinueStandardDraw;
-                points = ncea.Points;
+                OnUserDraw(this, args);
+                continueStandardDraw = args.ContinueStandardDraw;
+                points = args.Points;
             }
 
         }

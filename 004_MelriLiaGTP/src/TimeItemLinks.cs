@@ -22,13 +22,11 @@ namespace MelriLia.GTP
         internal TimeItemLinks(): base()
         {
             _internalindexofcontent = new List<TimeItemLinkItem>();
-            string asname = "MelriLia.GTP.WPF";
+            string thisAssemblyName = "MelriLia.GTP.WPF";
 
             // The panel is parsed from XAML so the custom canvas type can be named by assembly;
             // the assembly name must match the one that holds TimeItemLinkCanvas or parsing fails.
-            ItemsPanelTemplate template = (ItemsPanelTemplate)(XamlReader.Parse("<ItemsPanelTemplate xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' xmlns:l='clr-namespace:MelriLia.GTP;assembly=" + asname + "'><l:TimeItemLinkCanvas /></ItemsPanelTemplate>"));
-
-            ItemsPanel = template;
+            ItemsPanel = (ItemsPanelTemplate)(XamlReader.Parse("<ItemsPanelTemplate xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' xmlns:l='clr-namespace:MelriLia.GTP;assembly=" + thisAssemblyName + "'><l:TimeItemLinkCanvas /></ItemsPanelTemplate>"));
             MouseLeftButtonUp += new MouseButtonEventHandler(TimeItemLinks_MouseLeftButtonUp);
             MouseMove += new MouseEventHandler(TimeItemLinks_MouseMove);
         }
