@@ -127,7 +127,7 @@ namespace MelriLia.GTP
                     EnterEditMode();
                     e.Handled = true;
                 }
-                else if (((int)e.Key >= (int)Key.D0 && (int)e.Key <= (int)Key.D9) || (int)e.Key >= (int)Key.A && (int)e.Key <= (int)Key.Z)
+                else if ((e.Key >= Key.D0 && e.Key <= Key.D9) || e.Key >= Key.A && e.Key <= Key.Z)
                 {
                     EnterEditMode();
                 }

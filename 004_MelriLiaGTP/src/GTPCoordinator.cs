@@ -28,14 +28,10 @@ namespace MelriLia.GTP
         {
             int iatcolumn = 0;
 
-            foreach (double columnwidth in columnwidths)
+            foreach (double w in columnwidths)
             {
-                double w = (double)columnwidth;
-
-                foreach (TreeViewMultiColumnRow tvmcr in _TreeViewMultiColumnRowList)
+                foreach (TreeViewMultiColumnRow r in _TreeViewMultiColumnRowList)
                 {
-                    TreeViewMultiColumnRow r = tvmcr as TreeViewMultiColumnRow;
-
                     if (r.ColumnDefinitions.Count > iatcolumn)
                     {
                         double levelInset = 0;
@@ -49,10 +45,8 @@ namespace MelriLia.GTP
                 iatcolumn++;
             }
 
-            foreach (TreeViewMultiColumnRow tvmcr in _TreeViewMultiColumnRowList)
+            foreach (TreeViewMultiColumnRow r in _TreeViewMultiColumnRowList)
             {
-                TreeViewMultiColumnRow r = tvmcr as TreeViewMultiColumnRow;
-
                 RectangleGeometry myRectangleGeometry = new RectangleGeometry()
                 {
                     Rect = new Rect(0, 0, Math.Max(1, this.MaxWidth - r.LevelReduce), r.ActualHeight)
@@ -93,7 +87,7 @@ namespace MelriLia.GTP
 
     public class TreeViewMultiColumnRow : System.Windows.Controls.Grid
     {
-        private double levelreduce;
+        private double _levelReduce;
 
         public TreeViewMultiColumnRow()
         {
@@ -116,8 +110,8 @@ namespace MelriLia.GTP
 
         public double LevelReduce
         {
-            get => levelreduce;
-            set => levelreduce = value;
+            get => _levelReduce;
+            set => _levelReduce = value;
         }
 
         // Using a DependencyProperty as the backing store for MultiColumnCoordinator.  This enables animation, styling, binding, etc...
@@ -138,18 +132,16 @@ namespace MelriLia.GTP
 
         static void MultiColumnCoordinatorChanged(DependencyObject ASender, DependencyPropertyChangedEventArgs AArgs)
         {
-            MultiColumnCoordinator multiColumnCoordinator = (ASender as TreeViewMultiColumnRow).MultiColumnCoordinator;
-
             if (AArgs.OldValue != AArgs.NewValue)
             {
                 if (AArgs.OldValue != null)
                 {
-                    (AArgs.OldValue as MultiColumnCoordinator).UnReg((ASender as TreeViewMultiColumnRow));
+                    (AArgs.OldValue as MultiColumnCoordinator).UnReg(ASender as TreeViewMultiColumnRow);
                 }
 
                 if (AArgs.NewValue != null)
                 {
-                    (AArgs.NewValue as MultiColumnCoordinator).Reg((ASender as TreeViewMultiColumnRow));
+                    (AArgs.NewValue as MultiColumnCoordinator).Reg(ASender as TreeViewMultiColumnRow);
                 }
             }
         }

@@ -220,8 +220,7 @@ namespace MelriLia.GTP
 		private void InitDefaultStyleAndItemsPanelTemplate()
 		{//Trying to avoud the resource ordering problem in Silver and WPF. Xaml is NOT the same it seems...
 			string xamlns = "xmlns:l='clr-namespace:MelriLia.GTP;assembly=MelriLia.GTP.WPF'";
-			ItemsPanelTemplate ipt = (XamlReader.Parse("<ItemsPanelTemplate xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' " + xamlns + "><l:GanttRowCanvas/></ItemsPanelTemplate>") as ItemsPanelTemplate);
-			_itemsPanelTemplate = ipt;
+			_itemsPanelTemplate = (XamlReader.Parse("<ItemsPanelTemplate xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' " + xamlns + "><l:GanttRowCanvas/></ItemsPanelTemplate>") as ItemsPanelTemplate);
 			_defaultStyle = (XamlReader.Parse("<Style xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' " + xamlns + " TargetType='l:GanttRowItem'><Setter Property='SnapsToDevicePixels' Value='true'/><Setter Property='OverridesDefaultStyle' Value='true'/><Setter Property='Template'>  <Setter.Value>     <ControlTemplate  TargetType='l:GanttRowItem'>       <Grid         Name='Border'         Background='transparent'>         <ContentPresenter Margin='2,2,2,2'/>       </Grid>       <ControlTemplate.Triggers>         <Trigger Property='IsSelected' Value='true'>           <Setter TargetName='Border'                   Property='Background' Value='#CCCC'/>         </Trigger>       </ControlTemplate.Triggers>     </ControlTemplate>   </Setter.Value>  </Setter></Style>") as Style);
 		}
 
@@ -400,8 +399,7 @@ namespace MelriLia.GTP
             _invalidTimeItems = false;
 			if (OwningGanttRef != null)
 			{
-				bool invis = MyExtensions.IsVisible(this, OwningGanttRef);
-                _isvis = invis;
+				_isvis = MyExtensions.IsVisible(this, OwningGanttRef);
 
 				if (_collisionDetectOutOfDate) DoCollisionDetect();
                 
@@ -597,7 +595,7 @@ namespace MelriLia.GTP
 			if (_normalParent == null)
 			{
 				_normalParent = VisualTreeHelper.GetParent(element) as Panel;
-				if (_normalParent is GanttRowCanvas)((_normalParent as GanttRowCanvas)).FastInitGanttRow(this);
+				if (_normalParent is GanttRowCanvas)(_normalParent as GanttRowCanvas).FastInitGanttRow(this);
 			}
 		}
 
@@ -664,9 +662,8 @@ namespace MelriLia.GTP
             {
 			    if (timeItem.AllowMove) this.MoveState = MelriLia.GTP.MoveState.move;
 			
-			    Point p = positionInTimeItem;
-			    if (timeItem.PointInResizeWArea(p)) this.MoveState = MelriLia.GTP.MoveState.resizew;
-			    else if (timeItem.PointInResizeEArea(p)) this.MoveState = MelriLia.GTP.MoveState.resizee;
+			    if (timeItem.PointInResizeWArea(positionInTimeItem)) this.MoveState = MelriLia.GTP.MoveState.resizew;
+			    else if (timeItem.PointInResizeEArea(positionInTimeItem)) this.MoveState = MelriLia.GTP.MoveState.resizee;
 	
             }
 			handled = true;
@@ -988,41 +985,41 @@ namespace MelriLia.GTP
                     
 					// Every area gets the same timestamp, so areas not refreshed in this pass are
 					// dropped next.
-					DateTime o = DateTime.Now;
+					DateTime tstamp = DateTime.Now;
                     if (tdt.CollectConflictNotes && item.CollisionNotes != null)
                     {
-                        item.Reference.UpdateConflictAreas(item.CollisionNotes, o);
+                        item.Reference.UpdateConflictAreas(item.CollisionNotes, tstamp);
                     }
-                    item.Reference.DropAllConflictAreasNonEqualToTimeStamp(o);
+                    item.Reference.DropAllConflictAreasNonEqualToTimeStamp(tstamp);
                 }
             }
             this.subColumnsFromCollisionDetect = maxSubColumn;
             if (IncreaseRowHeightOnCollision)
             {
-				double olH;
+				double minheight;
 				// In schedule mode the row's width plays the role of height.
-				if(EffectiveDateScaler.ScheduleMode)olH = this.MinWidth;
-				else olH = this.MinHeight;
+				if(EffectiveDateScaler.ScheduleMode)minheight = this.MinWidth;
+				else minheight = this.MinHeight;
 				// Example: start height 20, offset 5 and 3 sub-columns give 20 + 5 * 2 = 30. One
 				// or no sub-columns keep the start height.
-				double oo = IncreaseRow_StartHeight + CollisionTimeItemOffset * Math.Max(0,(SubColumnsFromCollisionDetect - 1)) ;
-				if (olH != oo)
+				double newheight = IncreaseRow_StartHeight + CollisionTimeItemOffset * Math.Max(0,(SubColumnsFromCollisionDetect - 1)) ;
+				if (minheight != newheight)
 				{
 
 					// Handlers may change NewHeight; the size is written only when the final value
 					// differs from the current one.
 					if (OnGanttRowMinHeightChange != null)
 					{
-						OnGanttRowMinHeightChangeArgs g = new OnGanttRowMinHeightChangeArgs();
-						g.GanttRow = this;
-						g.NewHeight = oo;
-						OnGanttRowMinHeightChange(this, g);
-						oo = g.NewHeight;
+						OnGanttRowMinHeightChangeArgs args = new OnGanttRowMinHeightChangeArgs();
+						args.GanttRow = this;
+						args.NewHeight = newheight;
+						OnGanttRowMinHeightChange(this, args);
+						newheight = args.NewHeight;
 					}
-					if (oo != olH)
+					if (newheight != minheight)
 					{
-						if (EffectiveDateScaler.ScheduleMode) this.MinWidth = oo;
-						else  this.MinHeight = oo;
+						if (EffectiveDateScaler.ScheduleMode) this.MinWidth = newheight;
+						else  this.MinHeight = newheight;
 					}
                 }
             }
@@ -1079,12 +1076,12 @@ namespace MelriLia.GTP
             tdt = new TimeDistinctThread();
             tdt.CollectConflictNotes = CollisionDetect_UseConflictAreas;
             tdt.OnCollisionDetectDone += new EventHandler(CollisionDetectCallback);
-            foreach (GanttRowItem grwitem in _internalindexofcontent)
+            foreach (GanttRowItem gri in _internalindexofcontent)
             {
-				if (grwitem.TimeItem != null)
+				if (gri.TimeItem != null)
                 {
                     TimeDistinctItem t = new TimeDistinctItem();
-                    TimeItem item = grwitem.TimeItem;
+                    TimeItem item = gri.TimeItem;
                     t.Start = item.Start;
                     t.Stop = item.Stop;
                     // Fixed-width items count as a single instant.

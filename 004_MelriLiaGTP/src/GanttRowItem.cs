@@ -133,7 +133,7 @@ namespace MelriLia.GTP
                 int childrencount = VisualTreeHelper.GetChildrenCount(this);
                 if (childrencount > 0)
                 {
-                    DependencyObject o = VisualTreeHelper.GetChild(this as DependencyObject, 0);
+                    DependencyObject o = VisualTreeHelper.GetChild(this, 0);
                     if (o is Grid && VisualTreeHelper.GetChildrenCount(o as Grid) > 0)
                     {
                         o = VisualTreeHelper.GetChild(o as Grid, 0);
@@ -142,7 +142,7 @@ namespace MelriLia.GTP
                             o = VisualTreeHelper.GetChild(o as ContentPresenter, 0);
                             if (o is TimeItem)
                             {
-                                SetTimeItem((o as TimeItem));
+                                SetTimeItem(o as TimeItem);
                             }
                         }
                     }
