@@ -25,11 +25,11 @@ namespace SLDev1
             _demoDataModelForGTPNET.InitDemoData(20, 10, 8, 8);
 
             treeview1.ItemsSource = _demoDataModelForGTPNET.RootNodes;
-            gantt10.TimeItemLinksItemsSource = _demoDataModelForGTPNET.Relations;
+            gantt1.TimeItemLinksItemsSource = _demoDataModelForGTPNET.Relations;
             datescaler1.StopTime = datescaler1.StartTime.AddDays(10);
 
-            gantt10.OnDrawBackground += new EventHandler<GanttUserDrawArgs>(gantt1_OnDrawBackground);
-            gantt10.OnDrawForeground += new EventHandler<GanttUserDrawArgs>(gantt1_OnDrawForeground);
+            gantt1.OnDrawBackground += new EventHandler<GanttUserDrawArgs>(gantt1_OnDrawBackground);
+            gantt1.OnDrawForeground += new EventHandler<GanttUserDrawArgs>(gantt1_OnDrawForeground);
         }
 
         void gantt1_OnDrawForeground(object sender, GanttUserDrawArgs e)
@@ -39,7 +39,7 @@ namespace SLDev1
 
             Canvas canvas = new Canvas();
             e.Canvas.Children.Add(canvas);
-            Canvas.SetLeft(canvas, gantt10.DateScaler.TimeToPixel(DateTime.Now));
+            Canvas.SetLeft(canvas, gantt1.DateScaler.TimeToPixel(DateTime.Now));
             // Fixed pixel offset from the top, independent of row count or scroll position.
             Canvas.SetTop(canvas, 440);
 
@@ -62,7 +62,7 @@ namespace SLDev1
             Canvas canvas= new Canvas();
             e.Canvas.Children.Add(canvas);
             // Placed three days ahead of now so it does not overlap the foreground marker.
-            Canvas.SetLeft(canvas, gantt10.DateScaler.TimeToPixel(DateTime.Now.AddDays(3)));
+            Canvas.SetLeft(canvas, gantt1.DateScaler.TimeToPixel(DateTime.Now.AddDays(3)));
             Canvas.SetTop(canvas, 455);
 
             Ellipse ellipse = new Ellipse();
@@ -130,7 +130,7 @@ namespace SLDev1
                     columnWidth[i] = datagrid1.Columns[i].Width.Value;
                 // Capped 10 pixels under the first chart column width, e.g. 290 for the 300-wide
                 // column.
-                muc.MaxWidth = gantt10.ColumnDefinitions[0].ActualWidth-10;
+                muc.MaxWidth = gantt1.ColumnDefinitions[0].ActualWidth-10;
                 muc.UpdateSize(columnWidth);
             }
         }
@@ -141,7 +141,7 @@ namespace SLDev1
         /// </summary>
         private void GanttRow_OnGanttRowMinHeightChange(object sender, OnGanttRowMinHeightChangeArgs e)
         {
-            (((e.GanttRow.Parent as Canvas).Parent as Grid) as FrameworkElement).MinHeight = e.NewHeight;
+            ((e.GanttRow.Parent as Canvas).Parent as Grid).MinHeight = e.NewHeight;
         }
 
     }
